@@ -33,7 +33,7 @@ internal partial class Module1
 			if ((num3 & 3840u) == 256u)
 			{
 				bool value;
-				if (wj(p, unchecked((uint)num2)))
+				if (IsInBounds(p, unchecked((uint)num2)))
 				{
 					int num4 = nthint_val(p, unchecked((uint)num2));
 					if (num4 != 0)
@@ -400,7 +400,7 @@ internal partial class Module1
 			if ((num3 & 3840u) == 256u)
 			{
 				bool value;
-				if (wj(p, unchecked((uint)num2)))
+				if (IsInBounds(p, unchecked((uint)num2)))
 				{
 					int num4 = nthint_val(p, unchecked((uint)num2));
 					if (num4 != 0)
@@ -881,7 +881,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static object APLBOOLToEnum(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
 	{
-		object result = wo(sdyalog, p, el, t);
+		object result = APLBOOLToInt32(sdyalog, p, el, t);
 		if (result != null)
 		{
 			result = System.Enum.ToObject(t, result);

@@ -1110,7 +1110,7 @@ unsafe partial class Module1
 		catch (Exception ex)
 		{
 			e = ex;
-			_DisplayException(sdyalog, e, null);
+			_DisplayException(sdyalog, e, 0);
 		}
 		if (d != null)
 		{
@@ -1182,7 +1182,7 @@ unsafe partial class Module1
 		}
 		return retVal;
 	}
-	static Type _IsType(AssemblyCache ac, string s)
+	internal static Type _IsType(AssemblyCache ac, string s)
 	{
 		return ac.GetType(s);
 	}
@@ -1290,7 +1290,7 @@ unsafe partial class Module1
 		return s;
 	}
 
-	static sysNet.Assembly uv(sysNet.Assembly[] all, string name)
+	static sysNet.Assembly TryMatch(sysNet.Assembly[] all, string name)
 	{
 		int i;
 		string s;

@@ -14,7 +14,7 @@ using Thread = System.Threading.Thread;
 using String = System.String;
 using Exception = System.Exception;
 using StackTraceUtility = Telsalin.StackTraceUtility;
-using UnmanagedCode = System.Security.SuppressUnmanagedCodeSecurity;
+using UnmanagedCode = System.Security.SuppressUnmanagedCodeSecurityAttribute;
 using DllImport = System.Runtime.InteropServices.DllImportAttribute;
 
 using Char = System.Char;
@@ -1040,7 +1040,7 @@ internal partial class Module1
               {
                 unsafe
                 {
-                  sub= Array(ArrayIndex(p, index));
+                  sub= PocketAt(ArrayIndex(p, index));
                   if (CallCanCoerce(sdyalog, sub, type, typecode)==0)
                     return 0;
                 }

@@ -215,9 +215,9 @@ internal unsafe partial class Module1 {
             Object[] Args=(object[])GetSavedObject(from_apl->AugFirstPos);
             ConstructorInfo [] cis=GetAccessibleConstructors(t);
             DestroyHandle(from_apl->AugFirstPos);
-            from_apl->AugFirstPos=0;
+            from_apl->AugFirstPos=null;
             DestroyHandle(from_apl->AugLocalPos);
-            from_apl->AugLocalPos=0;
+            from_apl->AugLocalPos=null;
             // nmethod indexes the array from GetAccessibleConstructors, so it depends on that
             // ordering being the same as when the match was found.
             var r=cis[from_apl->nmethod].Invoke(o,Args) ;

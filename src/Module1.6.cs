@@ -49,8 +49,8 @@ internal partial class Module1
 		// words. Element H2 is at p+12+(rank+H2)*4 and is converted recursively against the
 		// element type that wk derives from t.
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (short)1; } else {tmpVal = (short)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (short)1; } else {tmpVal = (short)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (short)(*H9); H9 = (sbyte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -87,8 +87,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ushort)1; } else {tmpVal = (ushort)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ushort)1; } else {tmpVal = (ushort)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (ushort)(*H9); H9 = (byte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -122,8 +122,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (int)(*H9); H9 = (sbyte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -157,8 +157,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (uint)1; } else {tmpVal = (uint)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (uint)1; } else {tmpVal = (uint)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (uint)(*H9); H9 = (byte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -192,8 +192,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (long)1; } else {tmpVal = (long)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (long)1; } else {tmpVal = (long)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (long)(*H9); H9 = (sbyte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -228,8 +228,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ulong)1; } else {tmpVal = (ulong)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ulong)1; } else {tmpVal = (ulong)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (uint)(*H9); H9 = (byte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -264,8 +264,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
 				// The explicit cast is needed because SetValue on a double[] rejects a boxed int.
 				arrayPtr.SetValue((double)tmpVal, incr);
 			} else {tmpVal1 = (double)(*H9); H9 = (sbyte*)((long)H9 + 1);
@@ -301,8 +301,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
 				arrayPtr.SetValue((float)tmpVal, incr);
 			} else {tmpVal1 = (float)(*H9); H9 = (sbyte*)((long)H9 + 1);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -337,8 +337,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
 				// The boolean result is converted to decimal before boxing, because SetValue does
 				// not convert a boxed int into a decimal element.
 				Y = (decimal)tmpVal;
@@ -375,8 +375,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (int)1; } else {tmpVal = (int)0; }
 				Y = new Dec128(tmpVal);
 				arrayPtr.SetValue(Y, incr);
 			} else {tmpVal1 = new Dec128((int)(*H9)); H9 = (sbyte*)((long)H9 + 1);
@@ -414,8 +414,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (sbyte)1; } else {tmpVal = (sbyte)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (sbyte)1; } else {tmpVal = (sbyte)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (sbyte)(*H9); H9 = (short*)((long)H9 + 2);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -449,8 +449,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (byte)1; } else {tmpVal = (byte)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (byte)1; } else {tmpVal = (byte)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (byte)(*H9); H9 = (short*)((long)H9 + 2);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -484,8 +484,8 @@ internal partial class Module1
 	{hdr = (uint)(*(int*)((long)p + 8));
 		typ = hdr >> 8 & (uint)15;
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (short)1; } else {tmpVal = (short)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (short)1; } else {tmpVal = (short)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (*H9); H9 = (short*)((long)H9 + 2);
 				arrayPtr.SetValue(tmpVal1, incr);
@@ -523,8 +523,8 @@ internal partial class Module1
 		// As in every variant, nested cells are read from 4-byte slots indexed by rank+H2 and not
 		// through H9, so H9 stays at the next simple cell.
 		if (typ == 6) {hpHnd = (Pocket*)*(int*)(((hdr >> 4 & (uint)15) + H2) * (uint)4 + (long)p + 12);
-			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, wk(t, p)), incr);
-		} else { if (typ == 1) {if ((wj(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ushort)1; } else {tmpVal = (ushort)0; }
+			arrayPtr.SetValue(PockToType(sdyalog, hpHnd, -1, GetArrayElementType(t, p)), incr);
+		} else { if (typ == 1) {if ((IsInBounds(p, H2) && nthint_val(p , H2) != (int)0)) {tmpVal = (ushort)1; } else {tmpVal = (ushort)0; }
 				arrayPtr.SetValue(tmpVal, incr);
 			} else {tmpVal1 = (*H9); H9 = (ushort*)((long)H9 + 2);
 				arrayPtr.SetValue(tmpVal1, incr);

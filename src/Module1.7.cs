@@ -46,7 +46,7 @@ case 6:
 // is why the slot is rank + li3. PockToType converts each item on its own, so a nested element is
 // not forced through the numeric casts used by the other branches.
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
@@ -54,7 +54,7 @@ case 1:
 // Boolean elements become exactly 0 or 1; any non-zero value from nthint_val counts as 1. r starts
 // at 0 so that an element failing the wj test is written as 0.
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -128,13 +128,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -198,13 +198,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0L;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -268,13 +268,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0UL;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -338,13 +338,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -408,13 +408,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -477,13 +477,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -546,13 +546,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -616,13 +616,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -686,13 +686,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -755,13 +755,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0L;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -825,13 +825,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0UL;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -894,13 +894,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)
@@ -964,13 +964,13 @@ switch((hdr >> 8) & 0xf) {
 case 6:
  {
 f = (Pocket *)*(int *)((byte *)p + 12 + (int)(((hdr >> 4 & 15) + li3) * 4));
-arrayPtr.SetValue(PockToType(sdyalog, f, -1, wk(t, p)), indices);
+arrayPtr.SetValue(PockToType(sdyalog, f, -1, GetArrayElementType(t, p)), indices);
 break;
 }
 case 1:
  {
 r = 0;
-if (wj(p, li3))
+if (IsInBounds(p, li3))
 {
 i = nthint_val(p, li3);
 if (0 != i)

@@ -55,14 +55,14 @@ internal partial class Module1
 					// Nested slots are found from num4 directly, not through ptr, at offset 12 +
 					// (rank + index) * 4. This assumes 4-byte pointer slots.
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
 					// Both tests are needed. An element counts as 1 only if wj accepts the
 					// position and nthint_val is nonzero, and anything else becomes 0.
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -150,12 +150,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -235,12 +235,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -320,12 +320,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -403,12 +403,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -489,12 +489,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -573,12 +573,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -660,12 +660,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					byte b;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						b = 1;
 					}
@@ -747,12 +747,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					byte b;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						b = 1;
 					}
@@ -830,12 +830,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					byte b;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						b = 1;
 					}
@@ -913,12 +913,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					int num8;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						num8 = 1;
 					}
@@ -997,12 +997,12 @@ internal partial class Module1
 				if (num7 == 6)
 				{
 					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
-					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.wk(t, p)), array);
+					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
 				{
 					byte b;
-					if (Module1.wj(p, num4) && 0 != Module1.nthint_val(p, num4))
+					if (Module1.IsInBounds(p, num4) && 0 != Module1.nthint_val(p, num4))
 					{
 						b = 1;
 					}

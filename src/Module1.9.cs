@@ -973,12 +973,12 @@ partial class Module1
             p2 =  retVal;
                 APLBOOLFillArrayBoolean(sdyalog,p,t,retVal);
         } else if (el >= 0) {
-            _tname = _mgtyp(p);
+            _tname = PockFlags(p);
             // A value whose type code has 0x100 in the 0xf00 bits is read through wj and
             // nthint_val, not as raw bytes; the element becomes 1 only when wj holds and the value
             // is nonzero, and 0 otherwise.
             if ((_tname & 0xf00) == 0x100) {
-		bool b = wj(p, (uint)el) && nthint_val(p, (uint)el) != 0;
+		bool b = IsInBounds(p, (uint)el) && nthint_val(p, (uint)el) != 0;
 
                 // The bit result is boxed as a byte, not a bool, so callers receive 0 or 1 as a
                 // number.
@@ -1003,11 +1003,11 @@ partial class Module1
             p2 =  retVal;
                 APLSINTFillArrayInt16(sdyalog,p,t,retVal);
         } else if (el >= 0) {
-            _tname = _mgtyp(p);
+            _tname = PockFlags(p);
             // Same type-code test as in APLBOOLToObject: when it matches, the element is reduced
             // to 1 or 0 as a short and not read from raw memory.
             if ((_tname & 0xf00) == 0x100) {
-		short val = wj(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (short) 1 : (short) 0;
+		short val = IsInBounds(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (short) 1 : (short) 0;
 		p2 = val;
             } else {
                 // The raw byte is read as signed and widened to short, so 0xFF becomes -1.
@@ -1030,11 +1030,11 @@ partial class Module1
                 APLINTGFillArrayInt16(sdyalog,p,t,retVal);
 
         } else if (el >= 0) {
-            _tname = _mgtyp(p);
+            _tname = PockFlags(p);
             // Same type-code test: when it matches, the element is reduced to 1 or 0 as a short
             // before the raw short read is reached.
             if ((_tname & 0xf00) == 0x100) {
-		short val = wj(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (short) 1 : (short) 0;
+		short val = IsInBounds(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (short) 1 : (short) 0;
 
 		p2 = val;
             } else {
@@ -1059,10 +1059,10 @@ partial class Module1
                 APLLONGFillArrayInt32(sdyalog,p,t,retVal);
 
         } else if (el >= 0) {
-            _tname = _mgtyp(p);
+            _tname = PockFlags(p);
             // Same type-code test: when it matches, the element is reduced to 1 or 0 as an int.
             if ((_tname & 0xf00) == 0x100) {
-		int val = wj(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (int) 1 : (int)0;
+		int val = IsInBounds(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? (int) 1 : (int)0;
 
 		p2 = val;
             } else {
@@ -1086,11 +1086,11 @@ partial class Module1
                 APLDOUBFillArrayDouble(sdyalog,p,t,retVal);
 
         } else if (el >= 0) {
-            _tname = _mgtyp(p);
+            _tname = PockFlags(p);
             // Same type-code test: when it matches, the element is reduced to 1.0 or 0.0 as a
             // double.
             if ((_tname & 0xf00) == 0x100) {
-		double val = wj(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? 1 : 0;
+		double val = IsInBounds(p, (uint)el) && nthint_val(p, (uint)el) != 0 ? 1 : 0;
 
 		p2 = val;
             } else {
@@ -1111,11 +1111,11 @@ partial class Module1
 	} 
 	// A negative el is clamped to 0, so a scalar request reads the first element.
 	el = Math.Max(el,0);
-	uint _tname = _mgtyp(p);
+	uint _tname = PockFlags(p);
 	// Same type-code test as the ToObject methods: when it matches, the answer is true only when
 	// wj holds and the value is nonzero.
 	if ((_tname & 0xf00)==0x100) {
-	    return wj(p,(uint)el) && nthint_val(p,(uint)el)!=0;
+	    return IsInBounds(p,(uint)el) && nthint_val(p,(uint)el)!=0;
 	} 
 	else {
 	    // Otherwise any nonzero byte is true, so -1 and 5 both give true.

@@ -119,7 +119,7 @@ unsafe internal partial class TelsalinNamespace {
   {
     _NamespaceDictionary = new System.Collections.Hashtable();
     sdyalog         = _telsalin;
-    _AssemblyCache  = Module1.vo(hac,null,1);
+    _AssemblyCache  = Module1.GetAssemblyCache(hac,null,1);
   }
 
   public Type  GetActiveType(System.Collections.Hashtable  _NamespaceDictionary
@@ -870,7 +870,7 @@ unsafe internal partial class TelsalinNamespace {
 
     // Applies the same remap as get_lab before the value is used to index the symbol table.
     if(line < 112) line = 4207U - line;
-    return  Module1.SymToString(*(int*)((byte*)pocket_0 + (int)(line*4) - 436));
+    return  Module1.SymToString((Pocket*)*(int*)((byte*)pocket_0 + (int)(line*4) - 436));
   }
 
 //--------------------------------
@@ -894,7 +894,7 @@ unsafe internal partial class TelsalinNamespace {
     for(i = 0, names=(Pocket*)((byte*)Args + 20);i<size;i++,   names=(Pocket*)((byte*)names + 8))
     {
       ParameterBuilder       pb;
-        string               str = Module1.PockToString(   *(int*)names);
+        string               str = Module1.PockToString(   (Pocket*)*(int*)names);
         pb  = a.DefineParameter(  i+1
                                    ,ParameterAttributes.In
                                    ,str);
@@ -1027,7 +1027,7 @@ unsafe internal partial class TelsalinNamespace {
       for(i = 0, names=(Pocket*)((byte*)Args + 20);i<ArgCount;i++,   names=(Pocket*)((byte*)names + 8))
       {
         ParameterBuilder       pb;
-          string               str = Module1.PockToString(   *(int*)names);
+          string               str = Module1.PockToString(   (Pocket*)*(int*)names);
           pb  = _c.DefineParameter(  i+1
                                      ,ParameterAttributes.In
                                      ,str);
@@ -1047,7 +1047,7 @@ unsafe internal partial class TelsalinNamespace {
                                ,tRT = typeof(System.Type);
       MethodInfo             mi_get_t,mi_todyalog_gtf;
 
-    string                  field_name = Module1.SymToString(*(int*)fld);
+    string                  field_name = Module1.SymToString((Pocket*)*(int*)fld);
 
     fnBuilder  = _TypeBuilder.DefineMethod(
                                "get_" + field_name
@@ -1088,7 +1088,7 @@ unsafe internal partial class TelsalinNamespace {
       MethodInfo             mi_todyalog_stf;
       MethodInfo             mi_get_t;
 
-    string                  field_name = Module1.SymToString(*(int*)fld);
+    string                  field_name = Module1.SymToString((Pocket*)*(int*)fld);
 
     ArgTypes    = new Type[1];
     ArgTypes[0] = FieldType;

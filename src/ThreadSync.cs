@@ -79,13 +79,13 @@ public class ThreadSync {
 	    uint h = (uint)(this._map->pt);
 	    if (h!=0)
 	    {
-		Module1.DestroyHandle(h);
+		Module1.DestroyHandle((tagGCHANDLE*)h);
 		this._map->pt=0;
 	    }
 	}
 	// The post semaphore is released whether or not the handle was destroyed, so a waiter on the
 	// map is always woken.
-	Module1.ReleaseSemaphore(this._map->postsem,1,0);
+	Module1.ReleaseSemaphore(this._map->postsem,1,null);
     }
     public unsafe int Abort(bool del)
     {

@@ -104,7 +104,7 @@ unsafe partial class Module1
 
         // The size is in characters: the source length, plus three for each count wy reports, plus
         // two. For a 10-character string with wy returning 2, that is 10 + 6 + 2 = 18.
-        return (uint) ((int) ((nint) end - (nint) fmt >> 1) + (int) (wy(fmt) * 3u) + 2);
+        return (uint) ((int) ((nint) end - (nint) fmt >> 1) + (int) (gcountformatspecs(fmt) * 3u) + 2);
     }
 
     internal static unsafe int gatol (char* cp) {
@@ -256,7 +256,7 @@ unsafe partial class Module1
         if (*(int*) ((nint) reply + 8) != (int) SyncState.ts_done) {
             int* waitEvent = (int*) ((nint) reply + 172);
             do {
-                WaitForSingleObject(*waitEvent, 0xffffffffu);
+                WaitForSingleObject((void*)*waitEvent, 0xffffffffu);
             } while (*(int*) ((nint) reply + 8) != (int) SyncState.ts_done);
         }
 
@@ -400,7 +400,7 @@ unsafe partial class Module1
             // the caller cannot tell the end from the result code alone.
             if (enumerator.MoveNext()) {
                 Object current = enumerator.Current;
-                *(int*) lp = ObjectToPock(sdyalog, current);
+                *(int*) lp = (int)ObjectToPock(sdyalog, current);
             }
         } catch (Exception ex) {
             return ReturnException(sdyalog, ex);

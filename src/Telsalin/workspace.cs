@@ -11,7 +11,7 @@ using TelsalinNet;
 /// Holds the builders and options for one workspace being emitted as an in-memory assembly. The
 /// assembly and name attributes below must be attached before the assembly is saved.
 /// </summary>
-internal class TelsalinWorkspace
+internal partial class TelsalinWorkspace
 {
     public AssemblyBuilder _AssemblyBuilder;
     public ModuleBuilder _ModuleBuilder;

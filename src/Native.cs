@@ -1,0 +1,157 @@
+using System.Runtime.InteropServices;
+
+// The interpreter's memory as the bridge reads it. Pointers and handles that cross between the
+// interpreter and the bridge are 32-bit slots (the interpreter keeps them below 2 GiB), so a field
+// that the code reads by offset is declared with that width.
+
+/// <summary>An APL array: header word at +8 (kind, rank, element type), shape from +12, data after.</summary>
+[StructLayout(LayoutKind.Explicit)]
+public unsafe struct Pocket
+{
+    [FieldOffset(0)] public int length;
+    [FieldOffset(4)] public int refs;
+    [FieldOffset(8)] public uint pData;
+    [FieldOffset(8)] public uint b;
+    [FieldOffset(8)] public uint vtype;
+    [FieldOffset(12)] public fixed int Val[1];
+    [FieldOffset(12)] public PocketVal val;
+
+    /// <summary>The pocket that an indirection pocket (kind 9) stands for.</summary>
+    public Pocket* c => (Pocket*)(uint)Val[0];
+
+    /// <summary>The first data element, after the shape.</summary>
+    public void* d()
+    {
+        fixed (int* v = Val)
+            return v + ((pData >> 4) & 15);
+    }
+}
+
+public unsafe struct PocketVal
+{
+    public fixed int ElementVal[1];
+}
+
+/// <summary>An interpreter slot that holds a pocket.</summary>
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct LOCALP
+{
+    private int _p;
+    public Pocket* p { get => (Pocket*)(uint)_p; set => _p = (int)value; }
+    public static implicit operator Pocket*(LOCALP l) => l.p;
+    public static implicit operator LOCALP(Pocket* p) => new LOCALP { p = p };
+}
+
+/// <summary>A native block that holds a GCHandle; id/handle and ad_id/did are one slot each.</summary>
+[StructLayout(LayoutKind.Explicit)]
+public struct tagGCHANDLE
+{
+    [FieldOffset(0)] public int flags;
+    [FieldOffset(4)] public int id;
+    [FieldOffset(4)] public int handle;
+    [FieldOffset(8)] public int ad_id;
+    [FieldOffset(8)] public int did;
+    [FieldOffset(12)] public int thunks;
+    [FieldOffset(16)] public int hashValue;
+}
+
+/// <summary>The arguments and results of a method call.</summary>
+public unsafe struct strExecuteMethodArgs
+{
+    public tagGCHANDLE* Arguments;
+    public tagGCHANDLE* objHandle;
+    public tagGCHANDLE* OutArguments;
+    public int baseCallFlags;
+    public tagGCHANDLE* toHandle;
+    public tagGCHANDLE* Result;
+    public tagGCHANDLE* tSavePos;
+    public tagGCHANDLE* classPos;
+    public LOCALP largs;
+}
+
+/// <summary>The call block the interpreter passes for a method, property or constructor call.</summary>
+public unsafe struct tagNET_FROM_APL
+{
+    public ThreadMap* a;
+    public int Ec;
+    public tagGCHANDLE* h;
+    public strExecuteMethodArgs ema;
+    public int m;
+    public tagGCHANDLE* r;
+    public tagGCHANDLE* Methods;
+    public int M;
+    public int Ar;
+    public tagGCHANDLE* result_gchandle;
+    public tagGCHANDLE* e;
+    public tagGCHANDLE* f;
+    public tagGCHANDLE* l;
+    public int O;
+    public tagGCHANDLE* p;
+    public tagGCHANDLE* tSavePos;
+    public tagGCHANDLE* nobj;
+    public tagGCHANDLE* AugFirstPos;
+    public tagGCHANDLE* AugLocalPos;
+    public int nmethod;
+    public tagGCHANDLE* Results;
+    public int Flags;
+}
+
+/// <summary>A thread's request block; module1.12.cs reads the other slots by offset.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 288)]
+public unsafe struct ThreadMap
+{
+    [FieldOffset(0)] public int id;
+    [FieldOffset(4)] public int pt;
+    [FieldOffset(152)] public int fnc;
+    [FieldOffset(176)] public void* postsem;
+}
+
+public unsafe struct GetMethodDisplayFormArgs
+{
+    public tagGCHANDLE* methodHandle;
+    public Pocket* result;
+}
+
+/// <summary>What the interpreter tells of a workspace to export.</summary>
+public unsafe struct tagDYALOGWORKSPACEINFO
+{
+    public Pocket* verInfo;
+    public void* file;
+}
+
+/// <summary>A 128-bit decimal float in the BID encoding.</summary>
+public struct BID_UINT128
+{
+    public ulong w0;
+    public ulong w1;
+}
+
+public struct WEAK_REFERENCE
+{
+    public int value;
+}
+
+public struct HINSTANCE__ { }
+public struct HKEY__ { }
+public struct _GUID { }
+public struct _SECURITY_ATTRIBUTES { }
+public struct _RTL_CRITICAL_SECTION { }
+public struct _EXCEPTION_POINTERS { }
+public struct IUnknown { }
+
+namespace h
+{
+    internal struct Progress { }
+}
+
+public enum QUALIFIER { UNDEFINED, OTHER, ALPHA_RESERVED }
+
+/// <summary>The state word of a request, as the interpreter writes it.</summary>
+public enum SyncState { ts_calling = 1, ts_done = 2 }
+
+public enum Msg { kHalt = -1 }
+
+/// <summary>The interface block: what only the interpreter can do, filled by the interpreter.</summary>
+public unsafe struct sTelsalinInterfaces
+{
+}

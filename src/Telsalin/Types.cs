@@ -1,0 +1,40 @@
+using System;
+
+namespace Telsalin
+{
+    /// <summary>Only named by an alias in Module1.4.cs.</summary>
+    public static class StackTraceUtility { }
+
+    /// <summary>The interpreter that an exported class runs in, handed to its constructors.</summary>
+    public class TelsalinInterpreter { }
+
+    /// <summary>A value passed by reference: the callee's new value is read back from Value.</summary>
+    public class ByRef
+    {
+        public object Value { get; set; }
+        public ByRef() { }
+        public ByRef(object value) { Value = value; }
+        public static ByRef Convert(object o) => o as ByRef;
+    }
+}
+
+namespace Telsalin.APL
+{
+    /// <summary>How a pocket holds its values: a simple array, or pointers to element pockets.</summary>
+    public enum Vtype { Simple, ElementValPocket, Other }
+}
+
+namespace Telsalin.Tokens
+{
+    /// <summary>The kind of a pocket, from the low nibble of its header word.</summary>
+    public enum PocketKind { Function = 3, Nested = 7, Indirect = 9, Simple = 15 }
+}
+
+namespace Telsalin.TypeConverters
+{
+    /// <summary>Conversions from APL values that a program registers ahead of the built-in ones.</summary>
+    public static class Converters
+    {
+        internal static unsafe bool RunCustomConvertFromPocket(sTelsalinInterfaces* sdyalog, Type t, ref object value, Pocket* p) => false;
+    }
+}

@@ -1,0 +1,309 @@
+/*
+ * Stand-in for the Windows API and C runtime functions that the bridge's externs name
+ * (src/Module1.cs): the bridge's .config maps KERNEL32.dll, USER32.dll, msvcrt.dll ... here.
+ * It holds only what the bridge calls. Wide strings are Windows' 16-bit UTF-16 (glibc's wchar_t
+ * is 32-bit, so its own wcs* functions are not used). Heap blocks come from one arena below
+ * 2 GiB, because the bridge and the interpreter keep pointers in 32-bit slots; the stand-in
+ * interpreter builds its pockets there too.
+ */
+#define _GNU_SOURCE
+#include <errno.h>
+#include <locale.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/mman.h>
+#include <sys/syscall.h>
+#include <time.h>
+#include <unistd.h>
+
+/* glibc's case mapping, declared here: <wctype.h> would clash with the 16-bit forms below. */
+unsigned int towupper_l(unsigned int, locale_t);
+unsigned int towlower_l(unsigned int, locale_t);
+int iswalpha_l(unsigned int, locale_t);
+
+typedef uint16_t wc;
+
+/* ---- the low arena ---- */
+
+#define ARENA_SIZE 0x40000000UL
+#define CLASSES 27
+
+static char *arena, *arena_top;
+static void *free_list[CLASSES];
+static pthread_mutex_t heap_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void arena_init(void)
+{
+    for (uintptr_t base = 0x40000000UL; base >= 0x10000000UL; base -= 0x10000000UL) {
+        void *p = mmap((void *)base, ARENA_SIZE, PROT_READ | PROT_WRITE,
+                       MAP_PRIVATE | MAP_ANONYMOUS | MAP_NORESERVE | MAP_FIXED_NOREPLACE, -1, 0);
+        if (p != MAP_FAILED) {
+            arena = arena_top = p;
+            return;
+        }
+    }
+    abort();
+}
+
+/* Each block has an 8-byte header holding its size class; a freed block goes back to its list. */
+void *HeapAlloc(void *heap, uint32_t flags, uint32_t size)
+{
+    static pthread_once_t once = PTHREAD_ONCE_INIT;
+    pthread_once(&once, arena_init);
+    int k = 0;
+    while (((size_t)16 << k) < (size_t)size + 8)
+        k++;
+    pthread_mutex_lock(&heap_lock);
+    char *b = free_list[k];
+    if (b)
+        free_list[k] = *(void **)(b + 8);
+    else if (arena_top + ((size_t)16 << k) <= arena + ARENA_SIZE) {
+        b = arena_top;
+        arena_top += (size_t)16 << k;
+    }
+    pthread_mutex_unlock(&heap_lock);
+    if (!b)
+        return 0;
+    *(uint64_t *)b = k;
+    if (flags & 8) /* HEAP_ZERO_MEMORY */
+        memset(b + 8, 0, ((size_t)16 << k) - 8);
+    return b + 8;
+}
+
+int HeapFree(void *heap, uint32_t flags, void *p)
+{
+    if (!p)
+        return 1;
+    char *b = (char *)p - 8;
+    int k = (int)*(uint64_t *)b;
+    pthread_mutex_lock(&heap_lock);
+    *(void **)(b + 8) = free_list[k];
+    free_list[k] = b;
+    pthread_mutex_unlock(&heap_lock);
+    return 1;
+}
+
+void *GetProcessHeap(void) { return (void *)1; }
+void *malloc(size_t n) { return HeapAlloc(0, 0, (uint32_t)n); }
+void free(void *p) { HeapFree(0, 0, p); }
+
+/* ---- wide strings ---- */
+
+static size_t wlen(const wc *s)
+{
+    size_t n = 0;
+    while (s[n])
+        n++;
+    return n;
+}
+
+static const wc *wfind(const wc *set, wc c)
+{
+    for (; *set; set++)
+        if (*set == c)
+            return set;
+    return 0;
+}
+
+uint32_t wcscspn(const wc *s, const wc *set)
+{
+    size_t n = 0;
+    while (s[n] && !wfind(set, s[n]))
+        n++;
+    return (uint32_t)n;
+}
+
+uint32_t wcsspn(const wc *s, const wc *set)
+{
+    size_t n = 0;
+    while (s[n] && wfind(set, s[n]))
+        n++;
+    return (uint32_t)n;
+}
+
+wc *wcspbrk(const wc *s, const wc *set)
+{
+    s += wcscspn(s, set);
+    return *s ? (wc *)s : 0;
+}
+
+wc *wcschr(const wc *s, wc c)
+{
+    for (;; s++) {
+        if (*s == c)
+            return (wc *)s;
+        if (!*s)
+            return 0;
+    }
+}
+
+wc *wcsrchr(const wc *s, wc c)
+{
+    const wc *r = 0;
+    for (;; s++) {
+        if (*s == c)
+            r = s;
+        if (!*s)
+            return (wc *)r;
+    }
+}
+
+int wcsncmp(const wc *a, const wc *b, uint32_t n)
+{
+    for (; n; n--, a++, b++)
+        if (*a != *b || !*a)
+            return *a < *b ? -1 : *a > *b;
+    return 0;
+}
+
+static locale_t c_locale(void)
+{
+    static locale_t loc;
+    if (!loc)
+        loc = newlocale(LC_CTYPE_MASK, "C.UTF-8", 0);
+    return loc;
+}
+
+uint16_t towupper(uint16_t c) { return (uint16_t)towupper_l(c, c_locale()); }
+uint16_t towlower(uint16_t c) { return (uint16_t)towlower_l(c, c_locale()); }
+int iswalpha(uint16_t c) { return iswalpha_l(c, c_locale()) ? 1 : 0; }
+
+int wcsnicmp(const wc *a, const wc *b, uint32_t n)
+{
+    for (; n; n--, a++, b++) {
+        wc x = towlower(*a), y = towlower(*b);
+        if (x != y || !x)
+            return x < y ? -1 : x > y;
+    }
+    return 0;
+}
+
+wc *wcsstr(const wc *s, const wc *t)
+{
+    size_t n = wlen(t);
+    for (; *s; s++)
+        if (!wcsncmp(s, t, (uint32_t)n))
+            return (wc *)s;
+    return n ? 0 : (wc *)s;
+}
+
+wc *wcsncpy(wc *d, const wc *s, uint32_t n)
+{
+    uint32_t i = 0;
+    for (; i < n && s[i]; i++)
+        d[i] = s[i];
+    for (; i < n; i++)
+        d[i] = 0;
+    return d;
+}
+
+wc *wcsncat(wc *d, const wc *s, uint32_t n)
+{
+    wc *e = d + wlen(d);
+    while (n-- && *s)
+        *e++ = *s++;
+    *e = 0;
+    return d;
+}
+
+/* The three-argument form: *ctx keeps the place between calls. */
+wc *wcstok(wc *s, const wc *delim, wc **ctx)
+{
+    if (!s)
+        s = *ctx;
+    s += wcsspn(s, delim);
+    if (!*s) {
+        *ctx = s;
+        return 0;
+    }
+    wc *e = s + wcscspn(s, delim);
+    if (*e)
+        *e++ = 0;
+    *ctx = e;
+    return s;
+}
+
+/* Numbers: the text is narrowed to bytes (only ASCII can be part of a number) and parsed. */
+#define NARROW(s, buf)                                                                             \
+    char buf[128];                                                                                 \
+    size_t buf##n = 0;                                                                             \
+    while (buf##n < sizeof buf - 1 && s[buf##n] && s[buf##n] < 128) {                               \
+        buf[buf##n] = (char)s[buf##n];                                                             \
+        buf##n++;                                                                                  \
+    }                                                                                              \
+    buf[buf##n] = 0
+
+double wcstod(const wc *s, wc **end)
+{
+    NARROW(s, buf);
+    char *e;
+    double d = strtod(buf, &e);
+    if (end)
+        *end = (wc *)s + (e - buf);
+    return d;
+}
+
+/* Windows' long is 32-bit. */
+int32_t wcstol(const wc *s, wc **end, int base)
+{
+    NARROW(s, buf);
+    char *e;
+    long long v = strtoll(buf, &e, base);
+    if (end)
+        *end = (wc *)s + (e - buf);
+    if (v > INT32_MAX || v < INT32_MIN) {
+        errno = ERANGE;
+        return v > 0 ? INT32_MAX : INT32_MIN;
+    }
+    return (int32_t)v;
+}
+
+uint32_t wcstoul(const wc *s, wc **end, int base)
+{
+    NARROW(s, buf);
+    char *e;
+    unsigned long long v = strtoull(buf, &e, base);
+    if (end)
+        *end = (wc *)s + (e - buf);
+    if (v > UINT32_MAX && (long long)v > 0) {
+        errno = ERANGE;
+        return UINT32_MAX;
+    }
+    return (uint32_t)v;
+}
+
+/* As Windows: a negative value gets a sign only in radix 10. */
+wc *_ltow(int32_t v, wc *out, int radix)
+{
+    char tmp[40];
+    int n = 0, neg = radix == 10 && v < 0;
+    uint32_t u = neg ? 0u - (uint32_t)v : (uint32_t)v;
+    do {
+        int d = (int)(u % (uint32_t)radix);
+        tmp[n++] = (char)(d < 10 ? '0' + d : 'a' + d - 10);
+        u /= (uint32_t)radix;
+    } while (u);
+    wc *o = out;
+    if (neg)
+        *o++ = '-';
+    while (n)
+        *o++ = (wc)tmp[--n];
+    *o = 0;
+    return out;
+}
+
+wc *_itow(int32_t v, wc *out, int radix) { return _ltow(v, out, radix); }
+
+int *_errno(void) { return &errno; }
+
+/* ---- threads ---- */
+
+void Sleep(uint32_t ms)
+{
+    struct timespec t = {ms / 1000, (long)(ms % 1000) * 1000000L};
+    nanosleep(&t, 0);
+}
+
+uint32_t GetCurrentThreadId(void) { return (uint32_t)syscall(SYS_gettid); }
