@@ -74,6 +74,16 @@ internal unsafe partial class Module1
     static int* ArrayIndex(Pocket* p, int index) => (int*)p->d() + index;
     static Pocket* PocketAt(int* slot) => (Pocket*)(uint)*slot;
 
+    /// <summary>Prints text in the interpreter's session; kind 2 marks an error.</summary>
+    internal static void OutputStatusString(sTelsalinInterfaces* sdyalog, int indent, string text, int kind)
+    {
+        fixed (char* t = text)
+            ((delegate* unmanaged[Cdecl]<int, char*, int, void>)sdyalog->Output)(indent, t, kind);
+    }
+
+    /// <summary>A handle of this domain that has not been destroyed.</summary>
+    static bool IsLiveHandle(tagGCHANDLE* h) => IsHandleInCurrentDomain(h) && (h->flags & 4) == 0;
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -109,13 +119,11 @@ internal unsafe partial class Module1
     internal static object APLWCHAR16ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLWCHAR32ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
 
-    internal static void OutputStatusString(sTelsalinInterfaces* sdyalog, int indent, string text, int kind) => throw Pending();
     static int ReturnException(sTelsalinInterfaces* sdyalog, Exception e) => throw Pending();
     static void SyncAbortThread(ThreadMap* map) => throw Pending();
     static ThreadMap* AddRequest(sTelsalinInterfaces* sdyalog, SyncState state, ThreadMap* request, int wait) => throw Pending();
     static void InterpreterHadSyserror(sTelsalinInterfaces* sdyalog, int code) => throw Pending();
     static void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) => throw Pending();
-    static bool IsLiveHandle(tagGCHANDLE* h) => throw Pending();
     static object InvokeOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hl, tagGCHANDLE* hr, char* name, int fn) => throw Pending();
     static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname) => throw Pending();
     static string ExeFilePath() => throw Pending();

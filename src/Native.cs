@@ -151,7 +151,13 @@ public enum SyncState { ts_calling = 1, ts_done = 2 }
 
 public enum Msg { kHalt = -1 }
 
-/// <summary>The interface block: what only the interpreter can do, filled by the interpreter.</summary>
+/// <summary>
+/// The interface block: what only the interpreter can do, filled by the interpreter. Each member is
+/// a native function; its signature is given beside it (a field of function pointer type is not
+/// loaded by Mono).
+/// </summary>
 public unsafe struct sTelsalinInterfaces
 {
+    /// <summary>Prints text in the session: indent, UTF-16 text, kind (2 an error).</summary>
+    public void* Output; // void (int indent, char* text, int kind)
 }

@@ -1,9 +1,129 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.InteropServices;
 
-/// <summary>The bridge's entry table, kept below 2 GiB for the interpreter.</summary>
-internal static class AppDomainThunks
+/// <summary>
+/// The bridge's entry table for the interpreter: native function pointers to the entry functions,
+/// in the order of Names, in a block below 2 GiB. A managed parameter or result crosses as the
+/// object's handle, and a string parameter as UTF-16 text.
+/// </summary>
+public static class AppDomainThunks
 {
-    public static int Thunks;
+    public static readonly string[] Names =
+    {
+        "BinAppDomain", "GetAppDomainID", "ExitApplication", "_BridgeStop", "_Compact",
+        "_LoadAssemblies", "ResolveAssemblyAlias",
+        "_IsType", "_IsNamespace", "_IsTypeOrNamespace", "_GetMyType", "_GetBaseImplementation", "GetTypeFromCurrentDomain",
+        "_IsMember", "_IsEvent", "_GetConstructors", "MethodName", "_GetMethodDisplayForm", "_GetMemberFlags", "_ClassImplementsMember",
+        "PockToObject", "ObjectToPock", "ObjectToNewPock", "StringToPock", "PockToString",
+        "_Load", "_FindBaseConstructorMatch", "_CallBaseConstructor",
+        "_FindMethodMatch", "_InvokeMethodMatch",
+        "_InvokePropMatch", "_GetDefaultProperty", "_SetDefaultProperty", "_FindNetDefaultProp",
+        "_GetField", "_SetField",
+        "AddEnum", "RunBinaryOperator", "RunBoolOperator",
+        "_EnumeratorCreate", "_EnumeratorGetNext", "_EnumeratorGetAll",
+        "_SortRefArray",
+        "_CallDispose", "SaveObject", "SaveObjectWeak", "DestroyHandle", "IsAllocated", "_SameReference", "_DumpObjectsToPocket",
+        "IsCutbackException", "_DisplayException", "CheckSyserror", "_InSysError", "GenerateStack", "_CreateTelsalinException", "_CreateException", "__ToString",
+        "_SetEventHandlerWeak", "_RemoveAllEvents", "_GetEventHandler", "CallEvent",
+        "_CreateNetThread", "_AbortNetThread", "SetRequestResult", "GetThreadId",
+        "_NewWorkspace", "_NewNamespace", "_EmitFunction", "_EmitField", "_EmitEvent", "_FinalizeNamespace", "_FinalizeWorkspace", "_GetTypeBuilder", "_FindOverrideTargets",
+        "_NetControlLoad", "_NetControlGetIUnknown", "WinFormsGetControlHandle", "WinForms_Init", "MBox",
+        "AddAPLSupport", "AddAPLSupport64", "GetNetConfigFile",
+        "_ListAllMetaData", "_InstallMetaDataForType",
+    };
+
+    /// <summary>The entry each slot of the table holds: a name of Names once for each of its forms.</summary>
+    public static readonly List<string> Entries = new List<string>();
+    static readonly List<Delegate> alive = new List<Delegate>();
+    public static readonly int Thunks = Build();
+
+    static bool Native(Type t) => t.IsPointer || t.IsPrimitive || t.IsEnum || t == typeof(void);
+
+    static unsafe int Build()
+    {
+        var forms = new List<MethodInfo>();
+        MethodInfo[] all = typeof(Module1).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        foreach (string name in Names)
+        {
+            // The forms the interpreter can call as they are, else the first form.
+            var named = all.Where(m => m.Name == name && !m.GetParameters().Any(p => p.ParameterType.IsByRef)).ToList();
+            var native = named.Where(m => m.GetParameters().All(p => Native(p.ParameterType))).ToList();
+            forms.AddRange(native.Count > 0 ? native : named.Take(1));
+        }
+        var module = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("TelsalinThunks"), AssemblyBuilderAccess.Run)
+            .DefineDynamicModule("TelsalinThunks");
+        IntPtr* table = (IntPtr*)Module1.HeapAlloc(Module1.GetProcessHeap(), 8, (uint)(forms.Count * sizeof(IntPtr)));
+        for (int i = 0; i < forms.Count; i++)
+        {
+            Entries.Add(forms[i].Name);
+            Delegate d = Thunk(module, forms[i], i);
+            alive.Add(d);
+            table[i] = Marshal.GetFunctionPointerForDelegate(d);
+        }
+        return (int)table;
+    }
+
+    static Type Crossing(Type t) =>
+        Native(t) ? t : t == typeof(string) ? typeof(char*) : typeof(tagGCHANDLE*);
+
+    /// <summary>A delegate that the interpreter calls for m, turning handles and text into m's arguments.</summary>
+    static Delegate Thunk(ModuleBuilder module, MethodInfo m, int i)
+    {
+        Type[] ps = m.GetParameters().Select(p => p.ParameterType).ToArray();
+        Type[] cps = ps.Select(Crossing).ToArray();
+        Type ret = m.ReturnType == typeof(void) ? typeof(void) : Crossing(m.ReturnType);
+
+        TypeBuilder tb = module.DefineType("Thunk" + i + m.Name, TypeAttributes.Public | TypeAttributes.Sealed, typeof(MulticastDelegate));
+        tb.SetCustomAttribute(new CustomAttributeBuilder(typeof(UnmanagedFunctionPointerAttribute).GetConstructor(new[] { typeof(CallingConvention) }), new object[] { CallingConvention.Cdecl }));
+        tb.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.RTSpecialName | MethodAttributes.SpecialName,
+            CallingConventions.Standard, new[] { typeof(object), typeof(IntPtr) }).SetImplementationFlags(MethodImplAttributes.Runtime);
+        MethodBuilder invoke = tb.DefineMethod("Invoke", MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual, ret, cps);
+        invoke.SetImplementationFlags(MethodImplAttributes.Runtime);
+        var u1 = new CustomAttributeBuilder(typeof(MarshalAsAttribute).GetConstructor(new[] { typeof(UnmanagedType) }), new object[] { UnmanagedType.U1 });
+        if (ret == typeof(bool))
+            invoke.DefineParameter(0, ParameterAttributes.Retval, null).SetCustomAttribute(u1);
+        for (int k = 0; k < cps.Length; k++)
+            if (cps[k] == typeof(bool))
+                invoke.DefineParameter(k + 1, ParameterAttributes.None, null).SetCustomAttribute(u1);
+        Type type = tb.CreateType();
+
+        var dm = new DynamicMethod(m.Name, ret, cps, typeof(Module1), true);
+        ILGenerator il = dm.GetILGenerator();
+        for (int k = 0; k < ps.Length; k++)
+        {
+            il.Emit(OpCodes.Ldarg, k);
+            if (ps[k] == typeof(string))
+                il.Emit(OpCodes.Newobj, typeof(string).GetConstructor(new[] { typeof(char*) }));
+            else if (!Native(ps[k]))
+            {
+                il.Emit(OpCodes.Call, typeof(Module1).GetMethod("GetSavedObject", BindingFlags.Static | BindingFlags.NonPublic));
+                il.Emit(OpCodes.Unbox_Any, ps[k]);
+            }
+        }
+        il.Emit(OpCodes.Call, m);
+        if (ret != m.ReturnType)
+        {
+            if (m.ReturnType.IsValueType)
+                il.Emit(OpCodes.Box, m.ReturnType);
+            il.Emit(OpCodes.Call, typeof(Module1).GetMethod("SaveObject", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(object) }, null));
+        }
+        il.Emit(OpCodes.Ret);
+        return dm.CreateDelegate(type);
+    }
+}
+
+/// <summary>Made in a named AppDomain by InitBridge, to start the bridge there.</summary>
+public class ToTelsalinDelegatesWrapper : MarshalByRefObject
+{
+    /// <summary>This domain's entry table.</summary>
+    public int GetThunksAndStick() => AppDomainThunks.Thunks;
+
+    /// <summary>The interpreter's interface block, for the code that runs in this domain.</summary>
+    public unsafe void SetHostSTelsalin(IntPtr sdyalog) => ToTelsalin.Host = (sTelsalinInterfaces*)sdyalog;
 }
 
 /// <summary>What exported classes and delegates call to run APL code in the interpreter.</summary>
@@ -11,6 +131,9 @@ public class ToTelsalin
 {
     public static long CreateCount;
     public static long DisposeCount;
+
+    /// <summary>The interface block of the interpreter that this domain runs in.</summary>
+    internal static unsafe sTelsalinInterfaces* Host;
 
     internal static unsafe sTelsalinInterfaces* InterfacesFromObject(object obj) => throw new NotImplementedException();
 }

@@ -47,36 +47,39 @@ static void arena_init(void)
     abort();
 }
 
-/* Each block has an 8-byte header holding its size class; a freed block goes back to its list. */
+/*
+ * Each block has a 16-byte header: its size class, and the link while it is free, so that the
+ * block's own bytes stay as they were after it is freed.
+ */
 void *HeapAlloc(void *heap, uint32_t flags, uint32_t size)
 {
     static pthread_once_t once = PTHREAD_ONCE_INIT;
     pthread_once(&once, arena_init);
     int k = 0;
-    while (((size_t)16 << k) < (size_t)size + 8)
+    while (((size_t)32 << k) < (size_t)size + 16)
         k++;
     pthread_mutex_lock(&heap_lock);
     char *b = free_list[k];
     if (b)
         free_list[k] = *(void **)(b + 8);
-    else if (arena_top + ((size_t)16 << k) <= arena + ARENA_SIZE) {
+    else if (arena_top + ((size_t)32 << k) <= arena + ARENA_SIZE) {
         b = arena_top;
-        arena_top += (size_t)16 << k;
+        arena_top += (size_t)32 << k;
     }
     pthread_mutex_unlock(&heap_lock);
     if (!b)
         return 0;
     *(uint64_t *)b = k;
     if (flags & 8) /* HEAP_ZERO_MEMORY */
-        memset(b + 8, 0, ((size_t)16 << k) - 8);
-    return b + 8;
+        memset(b + 16, 0, ((size_t)32 << k) - 16);
+    return b + 16;
 }
 
 int HeapFree(void *heap, uint32_t flags, void *p)
 {
     if (!p)
         return 1;
-    char *b = (char *)p - 8;
+    char *b = (char *)p - 16;
     int k = (int)*(uint64_t *)b;
     pthread_mutex_lock(&heap_lock);
     *(void **)(b + 8) = free_list[k];

@@ -1,0 +1,24 @@
+using System;
+using TelsalinHost;
+
+// The interpreter's part: start the bridge in this AppDomain and in a named one, and print what
+// came back.
+unsafe class Program
+{
+    static void Main()
+    {
+        var apl = new Interpreter();
+        apl.Start();
+        Console.WriteLine("Bridge started in this domain.");
+
+        var side = new Interpreter();
+        tagGCHANDLE* domain = side.Start("Telsalin");
+        int id = ((delegate* unmanaged[Cdecl]<int*, tagGCHANDLE*, int>)apl.Entry("GetAppDomainID"))(null, domain);
+        Console.WriteLine("Bridge started in domain Telsalin, id " + id + ".");
+
+        var slot = (tagGCHANDLE**)Interpreter.Alloc(sizeof(void*));
+        *slot = domain;
+        int unloaded = ((delegate* unmanaged[Cdecl]<int*, tagGCHANDLE**, int, int>)apl.Entry("BinAppDomain"))(null, slot, 1);
+        Console.WriteLine(unloaded == 1 ? "Domain Telsalin unloaded." : "Domain Telsalin not unloaded.");
+    }
+}
