@@ -37,7 +37,7 @@ internal partial class Module1
             // to that element so the rest of the method sees a single value.
             if ((((*p).vtype) & 3840) == (1500 + 36) && (index >= 0))
             {
-                p = (Pocket*)(&((*p).val.ElementVal[index]));
+                p = (Pocket*)((*p).val.ElementVal[index]);
                 i = -1;
             }
             else if (index != -1) /* index is only used with PointerToPocket */

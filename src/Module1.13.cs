@@ -65,7 +65,9 @@ internal unsafe partial class Module1
         return decimal.Parse(DecfToString(x), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    // Pocket accessors.
+    // Pocket accessors. A pocket whose kind (low nibble) is 5 holds a .NET object: its data word is
+    // the object's handle.
+    const uint ObjectRefHeader = 0xA005;
     static Vtype APLvtype(Pocket* p) =>
         (p->pData & 15) == 15 ? Vtype.Simple : (p->pData & 15) == 7 ? Vtype.ElementValPocket : Vtype.Other;
     static int APLntype(Pocket* p) => (int)((PockFlags(p) >> 8) & 15);
@@ -88,26 +90,6 @@ internal unsafe partial class Module1
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
 
-    internal static object PockToType(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object PockToObject(sTelsalinInterfaces* sdyalog, Pocket* p) => throw Pending();
-    static Pocket* ConvertObjectToPock(sTelsalinInterfaces* sdyalog, object o, int save, uint gchandle_flags) => throw Pending();
-    internal static Pocket* StringToPock(sTelsalinInterfaces* sdyalog, string s) => throw Pending();
-    static object NSRtoObject(sTelsalinInterfaces* sdyalog, Pocket* p) => throw Pending();
-    static int CallCanCoerce(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode) => throw Pending();
-    static int CallCanCoerceCXX(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode) => throw Pending();
-    static Pocket* Data(Pocket* p) => throw Pending();
-    internal static object APLBOOLToSByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToBoolean(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToUInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToSingle(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToDouble(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToDecimal(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToInt64(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
-    internal static object APLBOOLToUInt64(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => throw Pending();
 
     // DateTime is offered by no element type, as for the other APL*ToDateTime.
     internal static object APLBOOLToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
@@ -132,10 +114,317 @@ internal unsafe partial class Module1
     internal static void vl(int bits, int isolated, int flags) => throw Pending();
     internal static char* vm(int bits, int isolated, int flags) => throw Pending();
     internal static void xh(sTelsalinInterfaces* sdyalog, ThreadMap* map, object a, object b) => throw Pending();
-    internal static int FindMatch(sTelsalinInterfaces* sdyalog, MethodBase[] info, LOCALP* Args, Type[] types, Type[] casts, int verbose, int ctors) => throw Pending();
-    internal static object[] CoerceParameters(sTelsalinInterfaces* sdyalog, MethodBase method, Type[] casts, LOCALP* Args) => throw Pending();
     static int _FindMethodMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl, MethodBase[] methods) => throw Pending();
     internal static Delegate CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, LOCALP* p, int flags) => throw Pending();
     internal static object CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, object[] args) => throw Pending();
     internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused) => throw Pending();
+
+    // APL to .NET.
+
+    /// <summary>
+    /// The APL value p, or its element el (-1: the whole value), as a value of type t: an object
+    /// reference gives its object, any other pocket goes to the converter for its element type
+    /// and t (t's element type for an array target).
+    /// </summary>
+    internal static object PockToType(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
+    {
+        if (p == null)
+            return null;
+        if ((p->pData & 15) == 5)
+            return NSRtoObject(sdyalog, p);
+        Type et = t.IsArray ? t.GetElementType() : t;
+        return PockToSimpleValueType(sdyalog, p, el, t, TypeIndex(et));
+    }
+
+    /// <summary>The target index of PockToSimpleValueType for type t.</summary>
+    static int TypeIndex(Type t)
+    {
+        if (t.IsEnum)
+            return 12;
+        if (t == typeof(Dec128))
+            return 14;
+        switch (Type.GetTypeCode(t))
+        {
+            case TypeCode.Char: return 0;
+            case TypeCode.SByte: return 1;
+            case TypeCode.Byte: return 2;
+            case TypeCode.Boolean: return 3;
+            case TypeCode.Int16: return 4;
+            case TypeCode.UInt16: return 5;
+            case TypeCode.Int32: return 6;
+            case TypeCode.UInt32: return 7;
+            case TypeCode.Single: return 8;
+            case TypeCode.Double: return 9;
+            case TypeCode.String: return 10;
+            case TypeCode.Decimal: return 13;
+            case TypeCode.Int64: return 15;
+            case TypeCode.UInt64: return 16;
+            case TypeCode.DateTime: return 17;
+            default: return 11;
+        }
+    }
+
+    /// <summary>
+    /// The natural .NET value of p: a scalar as a boxed value, an array as a typed array of its
+    /// rank, a character vector as a string, a nested array as an object array, decimal floats as
+    /// Dec128, an object reference as its object.
+    /// </summary>
+    internal static object PockToObject(sTelsalinInterfaces* sdyalog, Pocket* p)
+    {
+        if (p == null)
+            return null;
+        uint h = PockFlags(p);
+        if ((h & 15) == 5)
+            return NSRtoObject(sdyalog, p);
+        uint rank = (h >> 4) & 15;
+        switch ((h >> 8) & 15)
+        {
+            case 0: case 7: case 8: case 9:
+                return APLCHARToObject(sdyalog, p, -1, typeof(object));
+            case 6:
+                return rank == 0 ? PockToObject(sdyalog, (Pocket*)p->Val[0]) : PockToType(sdyalog, p, -1, typeof(object[]));
+            case 14:
+                return rank == 0 ? new Dec128(*(BID_UINT128*)p->d()) : PockToType(sdyalog, p, -1, typeof(Dec128[]));
+            default:
+                return rank == 0 ? PockToType(sdyalog, p, 0, typeof(object))
+                                 : PockToType(sdyalog, p, -1, GetArrayElementType(typeof(Array), p).MakeArrayType());
+        }
+    }
+
+    /// <summary>The object that a reference pocket holds; null for any other pocket.</summary>
+    static object NSRtoObject(sTelsalinInterfaces* sdyalog, Pocket* p) =>
+        p != null && (p->pData & 15) == 5 ? GetSavedObject((tagGCHANDLE*)(uint)p->Val[0]) : null;
+
+    // The Boolean converters: each element is 0 or 1 of the target type.
+    static object APLBOOLTo(Pocket* p, int el, Type t, Type to)
+    {
+        Func<int, object> value = b => to == typeof(bool) ? (object)(b != 0) : Convert.ChangeType(b, to);
+        if (!t.IsArray)
+            return value(IsInBounds(p, (uint)Math.Max(el, 0)) ? nthint_val(p, (uint)Math.Max(el, 0)) : 0);
+        Array a = CreateSimpleArray(p, t);
+        int[] index = new int[a.Rank];
+        for (uint i = 0; i < Bound(p); i++)
+        {
+            a.SetValue(value(nthint_val(p, i)), index);
+            for (int k = index.Length - 1; k >= 0 && ++index[k] == a.GetLength(k) && k > 0; k--)
+                index[k] = 0;
+        }
+        return a;
+    }
+
+    internal static object APLBOOLToSByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(sbyte));
+    internal static object APLBOOLToByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(byte));
+    internal static object APLBOOLToBoolean(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(bool));
+    internal static object APLBOOLToInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(short));
+    internal static object APLBOOLToUInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(ushort));
+    internal static object APLBOOLToInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(int));
+    internal static object APLBOOLToUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(uint));
+    internal static object APLBOOLToSingle(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(float));
+    internal static object APLBOOLToDouble(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(double));
+    internal static object APLBOOLToDecimal(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(decimal));
+    internal static object APLBOOLToInt64(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(long));
+    internal static object APLBOOLToUInt64(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => APLBOOLTo(p, el, t, typeof(ulong));
+
+    // Overload scoring.
+
+    /// <summary>How well p fits a parameter of type t (0: not at all), by p's element type.</summary>
+    static int CallCanCoerce(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode)
+    {
+        if (p == null)
+            return 0;
+        if (_IsFunction(p) != null)
+            return MatchDelegate(p, t, tcode);
+        if ((p->pData & 15) == 5)
+            return MatchObject(sdyalog, p, t, tcode);
+        if (t.IsArray)
+            tcode = Type.GetTypeCode(t.GetElementType());
+        switch ((p->pData >> 8) & 15)
+        {
+            case 0: case 7: case 8: case 9: // several characters are never one Char
+                return tcode == TypeCode.Char && !t.IsArray && Bound(p) != 1 ? 0 : MatchChar(p, t, tcode);
+            case 1: return MatchBoolean(p, t, tcode);
+            case 2: return MatchInt8(p, t, tcode);
+            case 3: return MatchInt16(p, t, tcode);
+            case 4: return MatchInt32(p, t, tcode);
+            case 5: return MatchDouble(p, t, tcode);
+            case 6: return MatchNested(sdyalog, p, t, tcode);
+            case 14: return MatchDecimal(p, t, tcode);
+            default: return 0;
+        }
+    }
+
+    /// <summary>1 when t has an implicit conversion from the type of the object p refers to.</summary>
+    static int CallCanCoerceCXX(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode)
+    {
+        object o = NSRtoObject(sdyalog, p);
+        if (o != null)
+            foreach (MethodInfo m in GetOpImplicits(t))
+                if (m.GetParameters()[0].ParameterType.IsInstanceOfType(o))
+                    return 1;
+        return 0;
+    }
+
+    /// <summary>The item of an enclosed scalar; any other pocket itself.</summary>
+    static Pocket* Data(Pocket* p) =>
+        (p->pData & 0xff) == 7 ? (Pocket*)p->Val[0] : p;
+
+    /// <summary>
+    /// The number of arguments in p: none for null, the items of a vector, else one.
+    /// </summary>
+    static int ArgumentCount(Pocket* p) =>
+        p == null ? 0 : (p->pData & 0xf0) == 0x10 && (p->pData & 15) != 5 ? p->Val[0] : 1;
+
+    /// <summary>
+    /// The index of the method whose parameters the arguments fit best (the highest total of
+    /// ParameterMatchCost), -1 when none fits. Types, when given, are the exact parameter types
+    /// asked for. With ctors set, the form of the chosen constructor that also takes the
+    /// interpreter wins.
+    /// </summary>
+    internal static int FindMatch(sTelsalinInterfaces* sdyalog, MethodBase[] info, LOCALP* Args, Type[] types, Type[] casts, int verbose, int ctors)
+    {
+        Pocket* p = Args == null ? null : Args->p;
+        int n = ArgumentCount(p), best = -1, bestCost = 0;
+        for (int i = 0; i < info.Length; i++)
+        {
+            ParameterInfo[] ps = info[i].GetParameters();
+            if (types != null && !System.Linq.Enumerable.SequenceEqual(GetParameterTypes(ps), types))
+                continue;
+            if (ps.Length != n && (ps.Length != 1 || n == 0))
+                continue;
+            int cost = ps.Length == 0 ? 1 : ParameterMatchCost(sdyalog, p, ps);
+            if (cost > bestCost)
+            {
+                best = i;
+                bestCost = cost;
+            }
+        }
+        return best >= 0 && ctors != 0 ? FindConstructorMatch(info, best) : best;
+    }
+
+    /// <summary>
+    /// The arguments converted to the method's parameter types: one parameter takes the whole
+    /// value, several take the items of a vector. A ByRef given for a ByRef parameter passes its
+    /// Value and is kept in byrefs, to be filled from the arguments after the call.
+    /// </summary>
+    internal static object[] CoerceParameters(sTelsalinInterfaces* sdyalog, MethodBase method, ByRef[] byrefs, LOCALP* Args)
+    {
+        ParameterInfo[] ps = method.GetParameters();
+        Type[] types = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(GetParameterTypes(ps), t => t.IsByRef ? t.GetElementType() : t));
+        Pocket* p = Args == null ? null : Args->p;
+        bool nested = p != null && (p->pData & 0xff0) == 0x610;
+        object[] args = nested ? PockToTypes(sdyalog, p, types) : new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++)
+        {
+            if (!nested)
+                args[i] = PockToType(sdyalog, p, ps.Length == 1 ? -1 : i, types[i]);
+            if (ps[i].ParameterType.IsByRef && args[i] is ByRef byref)
+            {
+                if (byrefs != null)
+                    byrefs[i] = byref;
+                args[i] = byref.Value;
+            }
+        }
+        return args;
+    }
+
+    // .NET to APL.
+
+    /// <summary>
+    /// The APL form of obj. With convert set, numbers, characters, strings, decimals and arrays of
+    /// any rank become APL arrays (other elements nested); anything else, or everything without
+    /// convert, becomes a reference that the interpreter keeps through the object's handle.
+    /// </summary>
+    static Pocket* ConvertObjectToPock(sTelsalinInterfaces* sdyalog, object obj, int convert, uint gchandle_flags)
+    {
+        if (obj == null)
+            return null;
+        if (convert != 0)
+        {
+            if (obj is string s)
+                return StringToPock(sdyalog, s);
+            if (obj is Array a)
+                return ArrayToPock(sdyalog, a, ElementType(a.GetType().GetElementType()));
+            uint type = ElementType(obj.GetType());
+            if (type != 6)
+                return ArrayToPock(sdyalog, new[] { obj }, type, true);
+        }
+        return ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, Pocket*>)sdyalog->ObjectRef)(SaveObject(obj, gchandle_flags));
+    }
+
+    /// <summary>The APL element type for .NET values of type t; 6 (nested) for any other type.</summary>
+    static uint ElementType(Type t)
+    {
+        if (t == typeof(Dec128))
+            return 14;
+        if (t.IsEnum)
+            return 6;
+        switch (Type.GetTypeCode(t))
+        {
+            case TypeCode.Boolean: return 1;
+            case TypeCode.SByte: return 2;
+            case TypeCode.Byte: case TypeCode.Int16: return 3;
+            case TypeCode.UInt16: case TypeCode.Int32: return 4;
+            case TypeCode.UInt32: case TypeCode.Int64: case TypeCode.UInt64: case TypeCode.Single: case TypeCode.Double: return 5;
+            case TypeCode.Char: return 8;
+            case TypeCode.Decimal: return 14;
+            default: return 6;
+        }
+    }
+
+    static readonly int[] ElementBits = { 8, 1, 8, 16, 32, 64, 32, 8, 16, 32, 0, 0, 0, 0, 128 };
+
+    /// <summary>A new pocket from the interpreter, with its header and shape written.</summary>
+    static Pocket* NewPocket(sTelsalinInterfaces* sdyalog, uint type, int[] shape)
+    {
+        long n = 1;
+        foreach (int d in shape)
+            n *= d;
+        uint bytes = (uint)(12 + 4 * shape.Length + (n * ElementBits[type] + 7) / 8);
+        uint header = (type == 6 ? 7u : 15u) | (uint)shape.Length << 4 | type << 8;
+        Pocket* p = ((delegate* unmanaged[Cdecl]<uint, uint, Pocket*>)sdyalog->GetPocket)(header, bytes);
+        for (int i = 0; i < shape.Length; i++)
+            p->Val[i] = shape[i];
+        return p;
+    }
+
+    /// <summary>An array, or with scalar set the one value in it, as an APL array of that element type.</summary>
+    static Pocket* ArrayToPock(sTelsalinInterfaces* sdyalog, Array a, uint type, bool scalar = false)
+    {
+        int[] shape = new int[scalar ? 0 : a.Rank];
+        for (int k = 0; k < shape.Length; k++)
+            shape[k] = a.GetLength(k);
+        Pocket* p = NewPocket(sdyalog, type, shape);
+        byte* d = (byte*)p->d();
+        int i = 0;
+        foreach (object v in a)
+        {
+            switch (type)
+            {
+                case 1: if ((bool)v) d[i >> 3] |= (byte)(0x80 >> (i & 7)); break;
+                case 2: ((sbyte*)d)[i] = (sbyte)v; break;
+                case 3: ((short*)d)[i] = Convert.ToInt16(v); break;
+                case 4: ((int*)d)[i] = Convert.ToInt32(v); break;
+                case 5: ((double*)d)[i] = Convert.ToDouble(v); break;
+                case 8: ((char*)d)[i] = (char)v; break;
+                case 14: ((BID_UINT128*)d)[i] = v is Dec128 x ? x.Value : Dec128.Parse(((decimal)v).ToString(System.Globalization.CultureInfo.InvariantCulture)); break;
+                default:
+                    ((int*)d)[i] = (int)(v == null ? ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, Pocket*>)sdyalog->ObjectRef)(null)
+                                                   : ConvertObjectToPock(sdyalog, v, 1, 0));
+                    break;
+            }
+            i++;
+        }
+        return p;
+    }
+
+    /// <summary>A character vector of the text.</summary>
+    internal static Pocket* StringToPock(sTelsalinInterfaces* sdyalog, string s)
+    {
+        if (s == null)
+            return null;
+        Pocket* p = NewPocket(sdyalog, 8, new[] { s.Length });
+        fixed (char* c = s)
+            Buffer.MemoryCopy(c, p->d(), 2 * s.Length, 2 * s.Length);
+        return p;
+    }
 }

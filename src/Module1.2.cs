@@ -1104,6 +1104,7 @@ unsafe partial class Module1
 			}
 			else
 			{
+				ToTelsalin.Host = sdyalog;
 				d = AppDomainThunks.Thunks;
 			}
 		}

@@ -1001,11 +1001,12 @@ partial class Module1
       {
         case 0:
         {
-          // Type 0 data is read as 16-bit chars, starting after rank*4 bytes of shape.
-          return new string(
-            (char*)(PockShape(p) + 4 * ((t >> 4) & 15)),
-            0,
-            (int)Bound(p));
+          // Type 0 data is one ⎕AV index per byte, starting after rank*4 bytes of shape.
+          char[] x = new char[bound];
+          byte* bp = PockShape(p) + 4 * ((t >> 4) & 15);
+          for(i=0; i<bound; ++i)
+            x[i] = TelsalinNet.AV.ToUnicode(bp[i]);
+          return new string(x);
         }
         case 1:
         case 2:

@@ -533,9 +533,9 @@ internal unsafe partial class Module1 {
         // many entries.
         uint len=((uint)p->Val[0]);
         object [] args = new object[len];
-          Pocket **pArrs=(Pocket **)(&(*p).Val[1]);
+          int *pArrs=&(*p).Val[1];
           for (i=0;i<len;i++, pArrs++){
-            args[i] = PockToType(sdyalog,*pArrs,-1,types[i]);
+            args[i] = PockToType(sdyalog,(Pocket *)*pArrs,-1,types[i]);
           }
         return args;
     }
@@ -586,10 +586,10 @@ internal unsafe partial class Module1 {
                         ts=(ushort)0;
                     arrayPtr.SetValue((char)ts,ind);
                 }else{
-                    // Flat data is read one byte per character, in row-major order matching the
+                    // Flat data is one ⎕AV index per byte, in row-major order matching the
                     // index walk below.
                     ts = *data++;
-                    arrayPtr.SetValue((char)ts,ind);
+                    arrayPtr.SetValue(TelsalinNet.AV.ToUnicode(ts),ind);
                 }
                 // The index carries from the last dimension upward, so a 2 by 3 array visits
                 // [0,0],[0,1],[0,2],[1,0] and so on.

@@ -54,7 +54,7 @@ internal partial class Module1
 				{
 					// Nested slots are found from num4 directly, not through ptr, at offset 12 +
 					// (rank + index) * 4. This assumes 4-byte pointer slots.
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -149,7 +149,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -234,7 +234,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -319,7 +319,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -402,7 +402,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -488,7 +488,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -572,7 +572,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -659,7 +659,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -746,7 +746,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -829,7 +829,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -912,7 +912,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -996,7 +996,7 @@ internal partial class Module1
 				uint num7 = (num6 >> 8) & 15;
 				if (num7 == 6)
 				{
-					Pocket* ptr3 = *(Pocket**)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
+					Pocket* ptr3 = (Pocket*)*(int*)((byte*)p + ((int)(((((num6 >> 4) & 15) + num4) * 4)) + 12));
 					arrayPtr.SetValue(Module1.PockToType(sdyalog, ptr3, -1, Module1.GetArrayElementType(t, p)), array);
 				}
 				else if (num7 == 1)
@@ -1070,7 +1070,7 @@ internal partial class Module1
 		else if (el >= 0)
 		{
 			// el is an element index into the pointer slots, with no bounds check here.
-			obj = Module1.PockToType(sdyalog, *(Pocket**)((byte*)p + ((((((*(int*)((byte*)p + 8)) >> 4) & 15) + el) * 4) + 12)), 0, t);
+			obj = Module1.PockToType(sdyalog, (Pocket*)*(int*)((byte*)p + ((((((*(int*)((byte*)p + 8)) >> 4) & 15) + el) * 4) + 12)), 0, t);
 		}
 		else
 		{

@@ -14,7 +14,9 @@ public unsafe struct Pocket
     [FieldOffset(8)] public uint b;
     [FieldOffset(8)] public uint vtype;
     [FieldOffset(12)] public fixed int Val[1];
-    [FieldOffset(12)] public PocketVal val;
+
+    /// <summary>The data slots, after the shape.</summary>
+    public PocketVal val => new PocketVal { ElementVal = (int*)d() };
 
     /// <summary>The pocket that an indirection pocket (kind 9) stands for.</summary>
     public Pocket* c => (Pocket*)(uint)Val[0];
@@ -29,7 +31,7 @@ public unsafe struct Pocket
 
 public unsafe struct PocketVal
 {
-    public fixed int ElementVal[1];
+    public int* ElementVal;
 }
 
 /// <summary>An interpreter slot that holds a pocket.</summary>
@@ -160,4 +162,10 @@ public unsafe struct sTelsalinInterfaces
 {
     /// <summary>Prints text in the session: indent, UTF-16 text, kind (2 an error).</summary>
     public void* Output; // void (int indent, char* text, int kind)
+    /// <summary>A new pocket of that many bytes with its header word set.</summary>
+    public void* GetPocket; // Pocket* (uint header, uint bytes)
+    /// <summary>A reference to a .NET object, kept through its handle (null for a null reference).</summary>
+    public void* ObjectRef; // Pocket* (tagGCHANDLE* h)
+    /// <summary>The atomic vector: the 256 characters of ⎕AV.</summary>
+    public ushort* AV;
 }

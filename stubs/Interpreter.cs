@@ -16,8 +16,20 @@ namespace TelsalinHost
         [DllImport("telsalinwin")]
         static extern void* HeapAlloc(void* heap, uint flags, uint size);
 
+        [DllImport("bid128", EntryPoint = "__bid128_from_string")]
+        static extern BID_UINT128 DecimalFromString(byte[] text);
+
+        [DllImport("bid128", EntryPoint = "__bid128_to_string")]
+        static extern void DecimalToString(byte* text, BID_UINT128 x);
+
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate void OutputFn(int indent, char* text, int kind);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate Pocket* GetPocketFn(uint header, uint bytes);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate Pocket* ObjectRefFn(tagGCHANDLE* h);
 
         delegate int InitBridgeFn(int sdyalog, char* name, tagGCHANDLE** idomain);
 
@@ -27,7 +39,7 @@ namespace TelsalinHost
         /// <summary>What the bridge printed in the session.</summary>
         public readonly StringBuilder Session = new StringBuilder();
 
-        readonly List<Delegate> alive = new List<Delegate>();
+        static readonly List<Delegate> alive = new List<Delegate>();
         IntPtr* table;
 
         public Interpreter()
@@ -35,9 +47,129 @@ namespace TelsalinHost
             Interfaces = (sTelsalinInterfaces*)Alloc(sizeof(sTelsalinInterfaces));
             Interfaces->Output = Keep(new OutputFn(
                 (indent, text, kind) => Session.Append(' ', indent).Append(new string(text)).Append('\n')));
+            Interfaces->GetPocket = Keep(new GetPocketFn(GetPocket));
+            Interfaces->ObjectRef = Keep(new ObjectRefFn(h => Ref(h)));
+            Interfaces->AV = (ushort*)Alloc(512);
+            for (int i = 0; i < 256; i++)
+                Interfaces->AV[i] = AV[i];
         }
 
-        void* Keep(Delegate d)
+        /// <summary>
+        /// This interpreter's atomic vector: ASCII, then APL symbols and accented letters.
+        /// </summary>
+        public static readonly string AV = AtomicVector();
+
+        static string AtomicVector()
+        {
+            var av = new StringBuilder();
+            for (int i = 0; i < 128; i++)
+                av.Append((char)i);
+            av.Append("⍺⍵⍳⍴∊⍷⍸⌈⌊∣⍟○⍱⍲≠≤≥≡≢∧∨⍋⍒⌽⊖⍉↑↓⊂⊃⊆⌷⍪⍕⍎⊥⊤⍬⊣⊢∇∆⍙⎕⍞⍝⍣⍤⍥⌸⌺⍠⌶×÷←→¯¨");
+            for (char c = 'À'; av.Length < 256; c++)
+                av.Append(c);
+            return av.ToString();
+        }
+
+        /// <summary>A zeroed pocket of that many bytes: its size at +0, its header word at +8.</summary>
+        public static Pocket* GetPocket(uint header, uint bytes)
+        {
+            var p = (Pocket*)Alloc((int)bytes);
+            p->length = (int)bytes;
+            p->pData = header;
+            return p;
+        }
+
+        /// <summary>A scalar reference to the object that handle h keeps.</summary>
+        public static Pocket* Ref(tagGCHANDLE* h)
+        {
+            Pocket* p = GetPocket(0xA005, 16);
+            p->Val[0] = (int)h;
+            return p;
+        }
+
+        static readonly int[] Bits = { 8, 1, 8, 16, 32, 64, 32, 8, 16, 32, 0, 0, 0, 0, 128 };
+
+        /// <summary>
+        /// An APL array of that element type and shape (a scalar when the shape is empty), its
+        /// items in row-major order: type 0 chars of the atomic vector, 1 bools, 2 sbytes, 3 shorts,
+        /// 4 ints, 5 doubles, 6 pockets (IntPtr), 7 bytes as chars, 8 chars, 9 ints as code points,
+        /// 14 decimal floats as text.
+        /// </summary>
+        public static Pocket* Array(uint type, int[] shape, System.Array items)
+        {
+            uint bytes = (uint)(12 + 4 * shape.Length + (items.Length * Bits[type] + 7) / 8);
+            Pocket* p = GetPocket((type == 6 ? 7u : 15u) | (uint)shape.Length << 4 | type << 8, bytes);
+            for (int i = 0; i < shape.Length; i++)
+                p->Val[i] = shape[i];
+            byte* d = (byte*)p->d();
+            for (int i = 0; i < items.Length; i++)
+            {
+                object v = items.GetValue(i);
+                switch (type)
+                {
+                    case 0: d[i] = (byte)AV.IndexOf((char)v); break;
+                    case 1: if ((bool)v) d[i >> 3] |= (byte)(0x80 >> (i & 7)); break;
+                    case 2: ((sbyte*)d)[i] = (sbyte)v; break;
+                    case 3: ((short*)d)[i] = (short)v; break;
+                    case 4: case 9: ((int*)d)[i] = (int)v; break;
+                    case 5: ((double*)d)[i] = (double)v; break;
+                    case 6: ((int*)d)[i] = (int)(IntPtr)v; break;
+                    case 7: d[i] = (byte)(char)v; break;
+                    case 8: ((char*)d)[i] = (char)v; break;
+                    case 14: ((BID_UINT128*)d)[i] = DecimalFromString(Encoding.ASCII.GetBytes((string)v + "\0")); break;
+                }
+            }
+            return p;
+        }
+
+        /// <summary>A character vector of 16-bit characters.</summary>
+        public static Pocket* Text(string s) => Array(8, new[] { s.Length }, s.ToCharArray());
+
+        /// <summary>A nested vector of those pockets.</summary>
+        public static Pocket* Nested(params IntPtr[] items) => Array(6, new[] { items.Length }, items);
+
+        /// <summary>What a pocket holds, as the interpreter sees it.</summary>
+        public class Value
+        {
+            public uint Type;
+            public int[] Shape;
+            /// <summary>bool, sbyte, short, int, double, char, decimal float text, Value (nested) or the handle (reference).</summary>
+            public object[] Items;
+            public override string ToString() => Type == 8 || Type == 7 || Type == 0 ? new string(System.Array.ConvertAll(Items, c => (char)c)) : string.Join(" ", Items);
+        }
+
+        /// <summary>Reads a pocket back.</summary>
+        public static Value Read(Pocket* p)
+        {
+            uint h = p->pData;
+            if ((h & 15) == 5)
+                return new Value { Type = 5, Shape = new int[0], Items = new object[] { (IntPtr)p->Val[0] } };
+            uint type = (h >> 8) & 15;
+            var v = new Value { Type = type, Shape = new int[(h >> 4) & 15] };
+            int n = 1;
+            for (int i = 0; i < v.Shape.Length; i++)
+                n *= v.Shape[i] = p->Val[i];
+            v.Items = new object[n];
+            byte* d = (byte*)p->d();
+            byte* text = stackalloc byte[64];
+            for (int i = 0; i < n; i++)
+                switch (type)
+                {
+                    case 0: v.Items[i] = AV[d[i]]; break;
+                    case 1: v.Items[i] = (d[i >> 3] & (0x80 >> (i & 7))) != 0; break;
+                    case 2: v.Items[i] = ((sbyte*)d)[i]; break;
+                    case 3: v.Items[i] = ((short*)d)[i]; break;
+                    case 4: case 9: v.Items[i] = ((int*)d)[i]; break;
+                    case 5: v.Items[i] = ((double*)d)[i]; break;
+                    case 6: v.Items[i] = Read((Pocket*)((int*)d)[i]); break;
+                    case 7: v.Items[i] = (char)d[i]; break;
+                    case 8: v.Items[i] = ((char*)d)[i]; break;
+                    case 14: DecimalToString(text, ((BID_UINT128*)d)[i]); v.Items[i] = new string((sbyte*)text); break;
+                }
+            return v;
+        }
+
+        static void* Keep(Delegate d)
         {
             alive.Add(d);
             return (void*)Marshal.GetFunctionPointerForDelegate(d);

@@ -59,4 +59,24 @@ public unsafe class StartTests
         Assert.Equal(-1, destroy(b));
         Assert.Equal(1u, allocated(a));
     }
+
+    [Fact]
+    public void AWeakHandleLetsItsObjectGo()
+    {
+        var apl = new Interpreter();
+        apl.Start();
+        var toObject = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, Pocket*, tagGCHANDLE*>)apl.Entry("PockToObject");
+        var weak = (delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*>)apl.Entry("SaveObjectWeak");
+        var destroy = (delegate* unmanaged[Cdecl]<tagGCHANDLE*, int>)apl.Entry("DestroyHandle");
+        var allocated = (delegate* unmanaged[Cdecl]<tagGCHANDLE*, uint>)apl.Entry("IsAllocated");
+
+        tagGCHANDLE* strong = toObject(apl.Interfaces, Interpreter.Text(new string('x', 1000)));
+        tagGCHANDLE* w = weak(strong);
+        Assert.Equal(2, w->flags);
+        ((delegate* unmanaged[Cdecl]<int>)apl.Entry("_Compact"))();
+        Assert.Equal(1u, allocated(w));
+        Assert.Equal(1, destroy(strong));
+        ((delegate* unmanaged[Cdecl]<int>)apl.Entry("_Compact"))();
+        Assert.Equal(0u, allocated(w));
+    }
 }

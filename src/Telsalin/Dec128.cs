@@ -15,7 +15,7 @@ namespace Telsalin
         /// <summary>Takes the shortest text that reads back as the double, so 0.1 gives 0.1.</summary>
         public Dec128(double value) { Value = Parse(value.ToString("R", CultureInfo.InvariantCulture)); }
 
-        static BID_UINT128 Parse(string s)
+        internal static BID_UINT128 Parse(string s)
         {
             byte* buf = stackalloc byte[s.Length + 1];
             for (int i = 0; i < s.Length; i++)

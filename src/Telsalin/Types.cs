@@ -35,6 +35,18 @@ namespace Telsalin.TypeConverters
     /// <summary>Conversions from APL values that a program registers ahead of the built-in ones.</summary>
     public static class Converters
     {
-        internal static unsafe bool RunCustomConvertFromPocket(sTelsalinInterfaces* sdyalog, Type t, ref object value, Pocket* p) => false;
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, Func<object, object>> registered =
+            new System.Collections.Concurrent.ConcurrentDictionary<Type, Func<object, object>>();
+
+        /// <summary>From now on an APL value for a t is convert applied to the value's natural .NET form.</summary>
+        public static void Register(Type t, Func<object, object> convert) => registered[t] = convert;
+
+        internal static unsafe bool RunCustomConvertFromPocket(sTelsalinInterfaces* sdyalog, Type t, ref object value, Pocket* p)
+        {
+            if (!registered.TryGetValue(t, out Func<object, object> convert))
+                return false;
+            value = convert(Module1.PockToObject(sdyalog, p));
+            return true;
+        }
     }
 }

@@ -39,6 +39,6 @@ namespace TelsalinNet
     /// <summary>The interpreter's atomic vector.</summary>
     public static class AV
     {
-        public static char ToUnicode(int av) => throw new NotImplementedException();
+        public static unsafe char ToUnicode(int av) => (char)ToTelsalin.Host->AV[av & 255];
     }
 }
