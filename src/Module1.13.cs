@@ -86,6 +86,26 @@ internal unsafe partial class Module1
     /// <summary>A handle of this domain that has not been destroyed.</summary>
     static bool IsLiveHandle(tagGCHANDLE* h) => IsHandleInCurrentDomain(h) && (h->flags & 4) == 0;
 
+    /// <summary>
+    /// The APL error number for an exception: its own for an interpreter error, else 90, with the
+    /// exception handed to the interpreter (⎕EXCEPTION).
+    /// </summary>
+    internal static int ReturnException(sTelsalinInterfaces* sdyalog, Exception e)
+    {
+        int err = MapExceptionToError(e);
+        if (err != 0)
+            return err;
+        ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, void>)sdyalog->SetException)(SaveObject(e));
+        return 90;
+    }
+
+    /// <summary>Tells the interpreter of a system error while .NET code ran.</summary>
+    static void InterpreterHadSyserror(sTelsalinInterfaces* sdyalog, int code) =>
+        ((delegate* unmanaged[Cdecl]<int, void>)sdyalog->Syserror)(code);
+
+    /// <summary>The folder of the program the bridge runs in.</summary>
+    static string ExeFilePath() => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -101,14 +121,11 @@ internal unsafe partial class Module1
     internal static object APLWCHAR16ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLWCHAR32ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
 
-    static int ReturnException(sTelsalinInterfaces* sdyalog, Exception e) => throw Pending();
     static void SyncAbortThread(ThreadMap* map) => throw Pending();
     static ThreadMap* AddRequest(sTelsalinInterfaces* sdyalog, SyncState state, ThreadMap* request, int wait) => throw Pending();
-    static void InterpreterHadSyserror(sTelsalinInterfaces* sdyalog, int code) => throw Pending();
     static void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) => throw Pending();
     static object InvokeOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hl, tagGCHANDLE* hr, char* name, int fn) => throw Pending();
     static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname) => throw Pending();
-    static string ExeFilePath() => throw Pending();
     static DirectoryInfo GetNetInstallDir(int is64bit) => throw Pending();
     static int xr(string s, char* buf, int len) => throw Pending();
     internal static void vl(int bits, int isolated, int flags) => throw Pending();

@@ -263,7 +263,7 @@ partial class Module1
     // I) is the first of these a type?
     for (int i=0; i<names.Length; ++i)
     {
-      if (null != System.Type.GetType(names[0]))
+      if (null != System.Type.GetType(names[i]))
       {
         return i;
       }
@@ -285,8 +285,9 @@ partial class Module1
         System.Reflection.Module mod = mods[i3];
         for (int i4=0; i4<fqns.Length; ++i4)
         {
+          // A name is a namespace when some type's namespace is it or lies under it.
           System.Type[] ts = mod.FindTypes(
-            System.Reflection.Module.FilterTypeName,
+            (ty, c) => ty.Namespace != null && (ty.Namespace + ".").StartsWith(((string)c).TrimEnd('*') + "."),
             fqns[i4]
             );
           if (0 != ts.Length)
@@ -736,7 +737,7 @@ partial class Module1
         (((MethodInfo)minfo[0]).Attributes & MethodAttributes.Static) != 0
         ? 0x40u : 0u;    // static
       result |=
-        (((MethodInfo)minfo[0]).Attributes & MethodAttributes.Public) != 0
+        (((MethodInfo)minfo[0]).Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Public
         ? 1u : 0u;       // public
     }
     return result;

@@ -166,6 +166,10 @@ public unsafe struct sTelsalinInterfaces
     public void* GetPocket; // Pocket* (uint header, uint bytes)
     /// <summary>A reference to a .NET object, kept through its handle (null for a null reference).</summary>
     public void* ObjectRef; // Pocket* (tagGCHANDLE* h)
+    /// <summary>Keeps the .NET exception of the last error (⎕EXCEPTION).</summary>
+    public void* SetException; // void (tagGCHANDLE* h)
+    /// <summary>Records a system error that happened while .NET code ran.</summary>
+    public void* Syserror; // void (int code)
     /// <summary>The atomic vector: the 256 characters of ⎕AV.</summary>
     public ushort* AV;
 }

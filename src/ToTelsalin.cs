@@ -161,8 +161,28 @@ internal class TelsalinControlContainer
     public TelsalinControlContainer(System.Windows.Forms.Control control) { Control = control; }
 }
 
-/// <summary>Short names that a ⎕USING may give for an assembly.</summary>
+/// <summary>Short names that a ⎕USING may give for an assembly of the framework.</summary>
 internal static class AssemblyAlias
 {
-    public static string ResolveAssemmblyAlias(string name) => throw new NotImplementedException();
+    /// <summary>
+    /// The path of the framework assembly that name ("System.Xml" or "System.Xml.dll") stands
+    /// for, with backslashes as _LoadAssemblies takes a path; any other name comes back as it is.
+    /// </summary>
+    public static string ResolveAssemmblyAlias(string name)
+    {
+        string simple = name.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - 4) : name;
+        try
+        {
+#pragma warning disable 618 // the partial name is what an alias is
+            string location = Assembly.LoadWithPartialName(simple)?.Location;
+#pragma warning restore 618
+            if (string.IsNullOrEmpty(location))
+                return name;
+            return location.Replace('/', '\\');
+        }
+        catch (Exception)
+        {
+            return name;
+        }
+    }
 }

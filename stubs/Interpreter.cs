@@ -31,6 +31,12 @@ namespace TelsalinHost
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate Pocket* ObjectRefFn(tagGCHANDLE* h);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void HandleFn(tagGCHANDLE* h);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void CodeFn(int code);
+
         delegate int InitBridgeFn(int sdyalog, char* name, tagGCHANDLE** idomain);
 
         /// <summary>The interface block the bridge is handed.</summary>
@@ -38,6 +44,12 @@ namespace TelsalinHost
 
         /// <summary>What the bridge printed in the session.</summary>
         public readonly StringBuilder Session = new StringBuilder();
+
+        /// <summary>The exception of the last .NET error (⎕EXCEPTION).</summary>
+        public tagGCHANDLE* LastException;
+
+        /// <summary>The code of the last system error reported while .NET code ran.</summary>
+        public int Syserror;
 
         static readonly List<Delegate> alive = new List<Delegate>();
         IntPtr* table;
@@ -49,6 +61,8 @@ namespace TelsalinHost
                 (indent, text, kind) => Session.Append(' ', indent).Append(new string(text)).Append('\n')));
             Interfaces->GetPocket = Keep(new GetPocketFn(GetPocket));
             Interfaces->ObjectRef = Keep(new ObjectRefFn(h => Ref(h)));
+            Interfaces->SetException = Keep(new HandleFn(h => LastException = h));
+            Interfaces->Syserror = Keep(new CodeFn(code => Syserror = code));
             Interfaces->AV = (ushort*)Alloc(512);
             for (int i = 0; i < 256; i++)
                 Interfaces->AV[i] = AV[i];
@@ -95,7 +109,7 @@ namespace TelsalinHost
         /// 4 ints, 5 doubles, 6 pockets (IntPtr), 7 bytes as chars, 8 chars, 9 ints as code points,
         /// 14 decimal floats as text.
         /// </summary>
-        public static Pocket* Array(uint type, int[] shape, System.Array items)
+        public static Pocket* Make(uint type, int[] shape, System.Array items)
         {
             uint bytes = (uint)(12 + 4 * shape.Length + (items.Length * Bits[type] + 7) / 8);
             Pocket* p = GetPocket((type == 6 ? 7u : 15u) | (uint)shape.Length << 4 | type << 8, bytes);
@@ -123,10 +137,10 @@ namespace TelsalinHost
         }
 
         /// <summary>A character vector of 16-bit characters.</summary>
-        public static Pocket* Text(string s) => Array(8, new[] { s.Length }, s.ToCharArray());
+        public static Pocket* Text(string s) => Make(8, new[] { s.Length }, s.ToCharArray());
 
         /// <summary>A nested vector of those pockets.</summary>
-        public static Pocket* Nested(params IntPtr[] items) => Array(6, new[] { items.Length }, items);
+        public static Pocket* Nested(params IntPtr[] items) => Make(6, new[] { items.Length }, items);
 
         /// <summary>What a pocket holds, as the interpreter sees it.</summary>
         public class Value

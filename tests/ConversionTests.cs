@@ -21,7 +21,7 @@ public unsafe class ConversionTests
     }
 
     object To(Type t, Pocket* p, int el = -1) => Module1.PockToType(s, p, el, t);
-    static Pocket* Scalar<T>(uint type, T v) => Interpreter.Array(type, new int[0], new[] { v });
+    static Pocket* Scalar<T>(uint type, T v) => Make(type, new int[0], new[] { v });
 
     [Fact]
     public void ScalarsToEachNumericTarget()
@@ -40,9 +40,9 @@ public unsafe class ConversionTests
     [Fact]
     public void VectorsAndMatricesToArrays()
     {
-        Pocket* v = Interpreter.Array(4, new[] { 3 }, new[] { 1, 2, 3 });
-        Pocket* m = Interpreter.Array(3, new[] { 2, 3 }, new short[] { 1, 2, 3, 4, 5, 6 });
-        Pocket* bits = Interpreter.Array(1, new[] { 2, 2 }, new[] { true, false, false, true });
+        Pocket* v = Make(4, new[] { 3 }, new[] { 1, 2, 3 });
+        Pocket* m = Make(3, new[] { 2, 3 }, new short[] { 1, 2, 3, 4, 5, 6 });
+        Pocket* bits = Make(1, new[] { 2, 2 }, new[] { true, false, false, true });
         Assert.Equal(new[] { 1, 2, 3 }, To(typeof(int[]), v));
         Assert.Equal(new[] { 1.0, 2, 3 }, To(typeof(double[]), v));
         Assert.Equal(new[] { 1, 2, 3 }, Module1.PockToObject(s, v));
@@ -56,20 +56,20 @@ public unsafe class ConversionTests
     [Fact]
     public void CharactersOfEachWidth()
     {
-        Assert.Equal("a⍺b", To(typeof(string), Interpreter.Array(0, new[] { 3 }, "a⍺b".ToCharArray())));
+        Assert.Equal("a⍺b", To(typeof(string), Make(0, new[] { 3 }, "a⍺b".ToCharArray())));
         Assert.Equal('⍵', To(typeof(char), Scalar(0, '⍵')));
-        Assert.Equal("⍺⍵", Module1.PockToObject(s, Interpreter.Array(0, new[] { 2 }, "⍺⍵".ToCharArray())));
-        Assert.Equal("café", To(typeof(string), Interpreter.Array(7, new[] { 4 }, "café".ToCharArray())));
+        Assert.Equal("⍺⍵", Module1.PockToObject(s, Make(0, new[] { 2 }, "⍺⍵".ToCharArray())));
+        Assert.Equal("café", To(typeof(string), Make(7, new[] { 4 }, "café".ToCharArray())));
         Assert.Equal("x⍴y", Module1.PockToObject(s, Text("x⍴y")));
-        Assert.Equal("a😀", To(typeof(string), Interpreter.Array(9, new[] { 2 }, new[] { 'a', 0x1F600 })));
-        Assert.Equal(new[,] { { 'a', 'b' }, { 'c', 'd' } }, Module1.PockToObject(s, Interpreter.Array(8, new[] { 2, 2 }, "abcd".ToCharArray())));
-        Assert.Equal(new[] { '⍺', 'b' }, To(typeof(char[]), Interpreter.Array(0, new[] { 2 }, "⍺b".ToCharArray())));
+        Assert.Equal("a😀", To(typeof(string), Make(9, new[] { 2 }, new[] { 'a', 0x1F600 })));
+        Assert.Equal(new[,] { { 'a', 'b' }, { 'c', 'd' } }, Module1.PockToObject(s, Make(8, new[] { 2, 2 }, "abcd".ToCharArray())));
+        Assert.Equal(new[] { '⍺', 'b' }, To(typeof(char[]), Make(0, new[] { 2 }, "⍺b".ToCharArray())));
     }
 
     [Fact]
     public void NestedArrays()
     {
-        Pocket* n = Nested((IntPtr)Text("ab"), (IntPtr)Scalar(4, 7), (IntPtr)Interpreter.Array(5, new[] { 2 }, new[] { 1.5, 2.5 }));
+        Pocket* n = Nested((IntPtr)Text("ab"), (IntPtr)Scalar(4, 7), (IntPtr)Make(5, new[] { 2 }, new[] { 1.5, 2.5 }));
         var o = (object[])Module1.PockToObject(s, n);
         Assert.Equal("ab", o[0]);
         Assert.Equal(7, o[1]);
@@ -80,11 +80,11 @@ public unsafe class ConversionTests
     [Fact]
     public void DecimalFloatsBothWays()
     {
-        Pocket* v = Interpreter.Array(14, new[] { 2 }, new[] { "1.5", "0.1" });
+        Pocket* v = Make(14, new[] { 2 }, new[] { "1.5", "0.1" });
         Assert.Equal(new[] { 1.5m, 0.1m }, To(typeof(decimal[]), v));
         Assert.Equal(new[] { 1.5, 0.1 }, To(typeof(double[]), v));
         Assert.Equal(new[] { new Dec128(1.5), new Dec128(0.1) }, Module1.PockToObject(s, v));
-        Assert.Equal(new Dec128(0.1), Module1.PockToObject(s, Interpreter.Array(14, new int[0], new[] { "1E-1" })));
+        Assert.Equal(new Dec128(0.1), Module1.PockToObject(s, Make(14, new int[0], new[] { "1E-1" })));
 
         Value back = Read(Module1.ObjectToPock(s, new[] { 1.25m, -3m }));
         Assert.Equal(14u, back.Type);
@@ -131,9 +131,9 @@ public unsafe class ConversionTests
     public void OverloadScoringChoosesByArgument()
     {
         MethodBase[] max = Overloads(typeof(Math), "Max", 2);
-        Assert.Equal(4, Call(max, Interpreter.Array(4, new[] { 2 }, new[] { 3, 4 }), out MethodBase m));
+        Assert.Equal(4, Call(max, Make(4, new[] { 2 }, new[] { 3, 4 }), out MethodBase m));
         Assert.Equal(typeof(int), m.GetParameters()[0].ParameterType);
-        Assert.Equal(4.5, Call(max, Interpreter.Array(5, new[] { 2 }, new[] { 3.0, 4.5 }), out m));
+        Assert.Equal(4.5, Call(max, Make(5, new[] { 2 }, new[] { 3.0, 4.5 }), out m));
         Assert.Equal(typeof(double), m.GetParameters()[0].ParameterType);
         Assert.Equal(4.5, Call(max, Nested((IntPtr)Scalar(4, 3), (IntPtr)Scalar(5, 4.5)), out m));
 
