@@ -1,8 +1,8 @@
 using System;
 using TelsalinHost;
 
-// The interpreter's part: start the bridge in this AppDomain and in a named one, and print what
-// came back.
+// The interpreter's part: start the bridge in this AppDomain and in a named one, call a .NET
+// method, and print what came back.
 unsafe class Program
 {
     static void Main()
@@ -10,6 +10,10 @@ unsafe class Program
         var apl = new Interpreter();
         apl.Start();
         Console.WriteLine("Bridge started in this domain.");
+
+        tagGCHANDLE* math = apl.TypeOf(apl.Using("mscorlib.dll"), "System.Math");
+        Pocket* max = apl.Call(math, null, "Max", Interpreter.Make(5, new[] { 2 }, new[] { 3.5, 2.25 }));
+        Console.WriteLine("System.Math.Max 3.5 2.25 = " + Interpreter.Read(max));
 
         var side = new Interpreter();
         tagGCHANDLE* domain = side.Start("Telsalin");

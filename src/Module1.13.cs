@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Telsalin;
 using Telsalin.APL;
@@ -106,6 +107,89 @@ internal unsafe partial class Module1
     /// <summary>The folder of the program the bridge runs in.</summary>
     static string ExeFilePath() => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
 
+    /// <summary>
+    /// The members _IsMember found, as the calls that take them cast them: methods as a MethodBase[],
+    /// fields as a FieldInfo[], properties as the MethodInfo[] of their accessors, getter first.
+    /// </summary>
+    static object MemberList(MemberInfo[] found, int kind)
+    {
+        var members = found.Where(m => m != null);
+        switch (kind)
+        {
+            case 1: return members.OfType<FieldInfo>().ToArray();
+            case 2: return members.OfType<PropertyInfo>().SelectMany(pi => pi.GetAccessors(true).OrderBy(a => a.ReturnType == typeof(void))).ToArray();
+            case 3: return members.OfType<MethodBase>().ToArray();
+            default: return found;
+        }
+    }
+
+    /// <summary>
+    /// Finds the method that the arguments in ema.largs fit best and keeps their converted values
+    /// in ema.Arguments, and the ByRef arguments in ema.OutArguments; returns its index, or -1.
+    /// </summary>
+    static int _FindMethodMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl, MethodBase[] methods)
+    {
+        try
+        {
+            LOCALP* args = &from_apl->ema.largs;
+            int n = FindMatch(sdyalog, methods, args, 0);
+            if (n >= 0)
+            {
+                var byrefs = new ByRef[methods[n].GetParameters().Length];
+                from_apl->ema.Arguments = SaveObject(CoerceParameters(sdyalog, methods[n], byrefs, args));
+                if (Array.Exists(byrefs, b => b != null))
+                    from_apl->ema.OutArguments = SaveObject(byrefs);
+            }
+            return n;
+        }
+        catch (Exception e)
+        {
+            un(e, from_apl);
+            return -1;
+        }
+    }
+
+    /// <summary>
+    /// Applies the .NET operator of that method name (op_Addition ...) to fn operands: an object
+    /// operand comes as its handle (hl, hr), a data operand as the APL argument. Null when no
+    /// operator of that name takes them.
+    /// </summary>
+    static object InvokeOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hl, tagGCHANDLE* hr, char* name, int fn)
+    {
+        string op = new string(name);
+        object[] objects = fn == 1 ? new[] { GetSavedObject(hl != null ? hl : hr) } : new[] { GetSavedObject(hl), GetSavedObject(hr) };
+        foreach (object o in objects)
+            foreach (MethodInfo m in o?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Static) ?? new MethodInfo[0])
+            {
+                ParameterInfo[] ps = m.GetParameters();
+                if (m.Name != op || ps.Length != objects.Length)
+                    continue;
+                object[] values = new object[ps.Length];
+                for (int i = 0; i < ps.Length; i++)
+                    values[i] = objects[i] ?? PockToType(sdyalog, args->p, -1, ps[i].ParameterType);
+                if (Array.TrueForAll(ps, pi => pi.ParameterType.IsInstanceOfType(values[pi.Position])))
+                    return m.Invoke(null, values);
+            }
+        return null;
+    }
+
+    /// <summary>The handles SaveObject made and DestroyHandle has not freed.</summary>
+    static readonly System.Collections.Generic.HashSet<IntPtr> SavedHandles = new System.Collections.Generic.HashSet<IntPtr>();
+
+    /// <summary>Puts in the slot lp a vector with the type and text of each object that a handle keeps.</summary>
+    static void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags)
+    {
+        var lines = new System.Collections.Generic.List<string>();
+        lock (SavedHandles)
+            foreach (IntPtr h in SavedHandles)
+            {
+                object o = GetSavedObject((tagGCHANDLE*)h);
+                if (o != null)
+                    lines.Add(o.GetType() + ": " + o);
+            }
+        *(Pocket**)lp = ObjectToPock((sTelsalinInterfaces*)vdyalog, lines.ToArray());
+    }
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -123,15 +207,12 @@ internal unsafe partial class Module1
 
     static void SyncAbortThread(ThreadMap* map) => throw Pending();
     static ThreadMap* AddRequest(sTelsalinInterfaces* sdyalog, SyncState state, ThreadMap* request, int wait) => throw Pending();
-    static void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) => throw Pending();
-    static object InvokeOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hl, tagGCHANDLE* hr, char* name, int fn) => throw Pending();
     static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname) => throw Pending();
     static DirectoryInfo GetNetInstallDir(int is64bit) => throw Pending();
     static int xr(string s, char* buf, int len) => throw Pending();
     internal static void vl(int bits, int isolated, int flags) => throw Pending();
     internal static char* vm(int bits, int isolated, int flags) => throw Pending();
     internal static void xh(sTelsalinInterfaces* sdyalog, ThreadMap* map, object a, object b) => throw Pending();
-    static int _FindMethodMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl, MethodBase[] methods) => throw Pending();
     internal static Delegate CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, LOCALP* p, int flags) => throw Pending();
     internal static object CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, object[] args) => throw Pending();
     internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused) => throw Pending();
@@ -304,7 +385,7 @@ internal unsafe partial class Module1
         for (int i = 0; i < info.Length; i++)
         {
             ParameterInfo[] ps = info[i].GetParameters();
-            if (types != null && !System.Linq.Enumerable.SequenceEqual(GetParameterTypes(ps), types))
+            if (types != null && !GetParameterTypes(ps).SequenceEqual(types))
                 continue;
             if (ps.Length != n && (ps.Length != 1 || n == 0))
                 continue;
@@ -326,7 +407,7 @@ internal unsafe partial class Module1
     internal static object[] CoerceParameters(sTelsalinInterfaces* sdyalog, MethodBase method, ByRef[] byrefs, LOCALP* Args)
     {
         ParameterInfo[] ps = method.GetParameters();
-        Type[] types = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(GetParameterTypes(ps), t => t.IsByRef ? t.GetElementType() : t));
+        Type[] types = GetParameterTypes(ps).Select(t => t.IsByRef ? t.GetElementType() : t).ToArray();
         Pocket* p = Args == null ? null : Args->p;
         bool nested = p != null && (p->pData & 0xff0) == 0x610;
         object[] args = nested ? PockToTypes(sdyalog, p, types) : new object[ps.Length];

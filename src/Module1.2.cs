@@ -982,7 +982,7 @@ unsafe partial class Module1
 			{
 				if (lst != null)
 				{
-					*lst = SaveObject(fmi
+					*lst = SaveObject(MemberList(fmi, retVal)
 										 );
 				}
 			}

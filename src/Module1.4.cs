@@ -82,6 +82,7 @@ internal partial class Module1
               h->flags=9;
             else
               h->hashValue=((object)@object).GetHashCode();
+            lock (SavedHandles) SavedHandles.Add((IntPtr)h);
           }
         }
         while (false);
@@ -146,6 +147,7 @@ internal partial class Module1
             unsafe
             {
               handle->flags |= 4;
+              lock (SavedHandles) SavedHandles.Remove((IntPtr)handle);
               HeapFree(GetProcessHeap(), 0, handle);
               TryResult=1;
             }

@@ -58,44 +58,51 @@ public struct tagGCHANDLE
 }
 
 /// <summary>The arguments and results of a method call.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 72)]
 public unsafe struct strExecuteMethodArgs
 {
-    public tagGCHANDLE* Arguments;
-    public tagGCHANDLE* objHandle;
-    public tagGCHANDLE* OutArguments;
-    public int baseCallFlags;
-    public tagGCHANDLE* toHandle;
-    public tagGCHANDLE* Result;
-    public tagGCHANDLE* tSavePos;
-    public tagGCHANDLE* classPos;
-    public LOCALP largs;
+    [FieldOffset(0)] public tagGCHANDLE* Arguments;
+    [FieldOffset(8)] public tagGCHANDLE* objHandle;
+    [FieldOffset(16)] public tagGCHANDLE* OutArguments;
+    [FieldOffset(24)] public int baseCallFlags;
+    [FieldOffset(32)] public tagGCHANDLE* toHandle;
+    [FieldOffset(40)] public tagGCHANDLE* Result;
+    [FieldOffset(48)] public tagGCHANDLE* tSavePos;
+    [FieldOffset(56)] public tagGCHANDLE* classPos;
+    [FieldOffset(64)] public LOCALP largs;
 }
 
-/// <summary>The call block the interpreter passes for a method, property or constructor call.</summary>
+/// <summary>
+/// The call block the interpreter passes for a method, property or constructor call. The
+/// property and base-constructor calls name the slots of a method call otherwise: e, AugFirstPos
+/// = ema.Arguments; f, AugLocalPos = ema.OutArguments; p, nobj = ema.objHandle; l = Methods;
+/// O, nmethod = M; result_gchandle = ema.Result; tSavePos = ema.toHandle; Results, Flags = h, Ec.
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 128)]
 public unsafe struct tagNET_FROM_APL
 {
-    public ThreadMap* a;
-    public int Ec;
-    public tagGCHANDLE* h;
-    public strExecuteMethodArgs ema;
-    public int m;
-    public tagGCHANDLE* r;
-    public tagGCHANDLE* Methods;
-    public int M;
-    public int Ar;
-    public tagGCHANDLE* result_gchandle;
-    public tagGCHANDLE* e;
-    public tagGCHANDLE* f;
-    public tagGCHANDLE* l;
-    public int O;
-    public tagGCHANDLE* p;
-    public tagGCHANDLE* tSavePos;
-    public tagGCHANDLE* nobj;
-    public tagGCHANDLE* AugFirstPos;
-    public tagGCHANDLE* AugLocalPos;
-    public int nmethod;
-    public tagGCHANDLE* Results;
-    public int Flags;
+    [FieldOffset(0)] public ThreadMap* a;
+    [FieldOffset(8)] public int Ec;
+    [FieldOffset(8)] public int Flags;
+    [FieldOffset(16)] public tagGCHANDLE* h;
+    [FieldOffset(16)] public tagGCHANDLE* Results;
+    [FieldOffset(24)] public int m;
+    [FieldOffset(28)] public int Ar;
+    [FieldOffset(32)] public tagGCHANDLE* r;
+    [FieldOffset(40)] public tagGCHANDLE* Methods;
+    [FieldOffset(40)] public tagGCHANDLE* l;
+    [FieldOffset(48)] public int M;
+    [FieldOffset(48)] public int O;
+    [FieldOffset(48)] public int nmethod;
+    [FieldOffset(56)] public strExecuteMethodArgs ema;
+    [FieldOffset(56)] public tagGCHANDLE* e;
+    [FieldOffset(56)] public tagGCHANDLE* AugFirstPos;
+    [FieldOffset(64)] public tagGCHANDLE* p;
+    [FieldOffset(64)] public tagGCHANDLE* nobj;
+    [FieldOffset(72)] public tagGCHANDLE* f;
+    [FieldOffset(72)] public tagGCHANDLE* AugLocalPos;
+    [FieldOffset(88)] public tagGCHANDLE* tSavePos;
+    [FieldOffset(96)] public tagGCHANDLE* result_gchandle;
 }
 
 /// <summary>A thread's request block; module1.12.cs reads the other slots by offset.</summary>

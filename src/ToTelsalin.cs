@@ -135,7 +135,21 @@ public class ToTelsalin
     /// <summary>The interface block of the interpreter that this domain runs in.</summary>
     internal static unsafe sTelsalinInterfaces* Host;
 
-    internal static unsafe sTelsalinInterfaces* InterfacesFromObject(object obj) => throw new NotImplementedException();
+    /// <summary>The interface block of the interpreter that this instance calls.</summary>
+    internal unsafe sTelsalinInterfaces* sdyalog;
+
+    /// <summary>
+    /// The interface block of the interpreter that an object of an exported class calls (through
+    /// its ToTelsalin field); null for any other object.
+    /// </summary>
+    internal static unsafe sTelsalinInterfaces* InterfacesFromObject(object obj)
+    {
+        for (Type t = obj?.GetType(); t != null; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (f.FieldType == typeof(ToTelsalin) && f.GetValue(f.IsStatic ? null : obj) is ToTelsalin to)
+                    return to.sdyalog;
+        return null;
+    }
 }
 
 /// <summary>An exported function's name and signature.</summary>

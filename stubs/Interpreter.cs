@@ -209,6 +209,62 @@ namespace TelsalinHost
             return *slot;
         }
 
+        /// <summary>The error number of the last Call or New, 0 when it worked.</summary>
+        public int Error;
+
+        /// <summary>The interpreter's part of ⎕USING: a cache of those assemblies.</summary>
+        public tagGCHANDLE* Using(string names)
+        {
+            fixed (char* n = names)
+                return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, char*, tagGCHANDLE*>)Entry("_LoadAssemblies"))(Interfaces, null, null, n);
+        }
+
+        /// <summary>A type of that name in the cache.</summary>
+        public tagGCHANDLE* TypeOf(tagGCHANDLE* cache, string name)
+        {
+            fixed (char* n = name)
+                return ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, char*, tagGCHANDLE*>)Entry("_IsType"))(cache, n);
+        }
+
+        /// <summary>⎕NEW: an instance of the type made from the APL argument (null: none).</summary>
+        public tagGCHANDLE* New(tagGCHANDLE* type, Pocket* args)
+        {
+            var lp = (LOCALP*)Alloc(8);
+            lp->p = args;
+            return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, char*, tagGCHANDLE*, LOCALP*, ThreadMap*, tagGCHANDLE*>)Entry("_Load"))(Interfaces, null, null, type, lp, null);
+        }
+
+        /// <summary>
+        /// Calls the method or property of that name of the object (or of the type, when obj is
+        /// null) with the APL argument args, as the interpreter does: the member list, the match,
+        /// the call. Returns the result as APL data, or as a reference when the bridge keeps it an
+        /// object; null when there is none or on an error (its number in Error).
+        /// </summary>
+        public Pocket* Call(tagGCHANDLE* type, tagGCHANDLE* obj, string name, Pocket* args)
+        {
+            int syn, kind;
+            var list = (tagGCHANDLE**)Alloc(8);
+            fixed (char* n = name)
+                kind = ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, char*, int*, tagGCHANDLE**, int, int>)Entry("_IsMember"))(type, obj, n, &syn, list, obj != null ? 8 : 0);
+            var call = (tagNET_FROM_APL*)Alloc(sizeof(tagNET_FROM_APL));
+            call->Methods = *list;
+            call->ema.objHandle = obj;
+            call->ema.largs.p = args;
+            call->M = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)Entry("_FindMethodMatch"))(Interfaces, call);
+            if (call->M >= 0)
+                ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)Entry(kind == 2 || (syn & 4) != 0 && name == "Item" ? "_InvokePropMatch" : "_InvokeMethodMatch"))(Interfaces, call);
+            Error = call->M < 0 && call->Ec == 0 ? 11 : call->Ec;
+            if (Error == 90)
+                LastException = call->h;
+            if (Error != 0 || call->ema.Result == null)
+                return null;
+            return call->m != 0 ? Ref(call->ema.Result) : Data(call->ema.Result);
+        }
+
+        /// <summary>The object of a handle as APL data where it has that form, else a reference.</summary>
+        public Pocket* Data(tagGCHANDLE* h) =>
+            ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, Pocket*>)Entry("ObjectToPock"))(Interfaces, h);
+
         /// <summary>The entry function of that name from the table; form n for a name with several.</summary>
         public void* Entry(string name, int form = 0)
         {

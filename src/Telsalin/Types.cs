@@ -15,6 +15,12 @@ namespace Telsalin
         public ByRef() { }
         public ByRef(object value) { Value = value; }
         public static ByRef Convert(object o) => o as ByRef;
+
+        /// <summary>The value as a vector of strings: each item's text, or the one value's.</summary>
+        public string[] ToStringVector() =>
+            Value is System.Collections.IEnumerable items && !(Value is string)
+                ? System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<object>(items), o => o?.ToString()))
+                : new[] { Value?.ToString() };
     }
 }
 
