@@ -190,6 +190,61 @@ internal unsafe partial class Module1
         *(Pocket**)lp = ObjectToPock((sTelsalinInterfaces*)vdyalog, lines.ToArray());
     }
 
+    /// <summary>Tells the interpreter that the APL thread of the map is being aborted.</summary>
+    static void SyncAbortThread(ThreadMap* map) =>
+        ((delegate* unmanaged[Cdecl]<ThreadMap*, void>)ToTelsalin.Host->AbortThread)(map);
+
+    static ThreadMap* AddRequest(sTelsalinInterfaces* sdyalog, SyncState state, ThreadMap* request, int flags) =>
+        ((delegate* unmanaged[Cdecl]<int, ThreadMap*, int, ThreadMap*>)sdyalog->AddRequest)((int)state, request, flags);
+
+    /// <summary>Runs the interpreter's loop for the APL thread of the map.</summary>
+    internal static void xh(sTelsalinInterfaces* sdyalog, ThreadMap* map, object a, object b) =>
+        ((delegate* unmanaged[Cdecl]<ThreadMap*, void>)sdyalog->ThreadLoop)(map);
+
+    /// <summary>A delegate of type t that runs the APL function of the function pocket in p.</summary>
+    internal static Delegate CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, LOCALP* p, int flags)
+    {
+        Pocket* fn = _IsFunction(p->p);
+        return AplDelegate(sdyalog, t, (IntPtr)fn, 0, 0, SymToString(fn), null, null);
+    }
+
+    /// <summary>A delegate of type t made from a delegate, or from the name of an APL function.</summary>
+    internal static object CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, object[] args) =>
+        args[0] is Delegate d ? Delegate.CreateDelegate(t, d.Target, d.Method)
+                              : AplDelegate(sdyalog, t, IntPtr.Zero, 0, 0, args[0].ToString(), null, null);
+
+    /// <summary>
+    /// A delegate of type t whose calls run the APL function fn (of the APL space, and instance
+    /// inst) through a proxy made by CreateDelegateType.
+    /// </summary>
+    static Delegate AplDelegate(sTelsalinInterfaces* sdyalog, Type t, IntPtr space, int classdef, int inst, string fn, object owner, object weaks)
+    {
+        string name = "Proxy_" + System.Text.RegularExpressions.Regex.Replace(t.FullName, "[^A-Za-z0-9]", "_");
+        Type proxy = CreateDelegateType(name, fn, t.GetMethod("Invoke"));
+        object target = Activator.CreateInstance(proxy, (IntPtr)sdyalog, space, classdef, inst, fn, owner, weaks);
+        return Delegate.CreateDelegate(t, target, "Invoke");
+    }
+
+    /// <summary>
+    /// Handles the event iname of o with the APL function fname of the space, for the instance
+    /// idx; the handler is kept in d under the event's name, for _RemoveAllEvents. 0 when done.
+    /// </summary>
+    static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname)
+    {
+        try
+        {
+            EventInfo ei = t.GetEvent(iname, BindingFlags.Public | BindingFlags.Instance);
+            Delegate handler = AplDelegate(sdyalog, ei.EventHandlerType, (IntPtr)space.value, classdef.value, idx, fname, o, d);
+            ei.AddEventHandler(o, handler);
+            d[iname] = handler;
+            return 0;
+        }
+        catch (Exception e)
+        {
+            return ReturnException(sdyalog, GetInnerException(e));
+        }
+    }
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -205,16 +260,10 @@ internal unsafe partial class Module1
     internal static object APLWCHAR16ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLWCHAR32ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
 
-    static void SyncAbortThread(ThreadMap* map) => throw Pending();
-    static ThreadMap* AddRequest(sTelsalinInterfaces* sdyalog, SyncState state, ThreadMap* request, int wait) => throw Pending();
-    static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname) => throw Pending();
     static DirectoryInfo GetNetInstallDir(int is64bit) => throw Pending();
     static int xr(string s, char* buf, int len) => throw Pending();
     internal static void vl(int bits, int isolated, int flags) => throw Pending();
     internal static char* vm(int bits, int isolated, int flags) => throw Pending();
-    internal static void xh(sTelsalinInterfaces* sdyalog, ThreadMap* map, object a, object b) => throw Pending();
-    internal static Delegate CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, LOCALP* p, int flags) => throw Pending();
-    internal static object CreateDelegate(sTelsalinInterfaces* sdyalog, Type t, object[] args) => throw Pending();
     internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused) => throw Pending();
 
     // APL to .NET.

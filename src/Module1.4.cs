@@ -448,7 +448,8 @@ internal partial class Module1
       {
         Int32 i;
         {
-          Type[] typelist = assembly.GetTypes();
+          // Each module's own list: under Mono an assembly's list misses the types of its later modules.
+          Type[] typelist = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.SelectMany(assembly.GetModules(), m => m.GetTypes()));
           for (i=0;i<typelist.Length;i++)
             if (0 == string.Compare(typelist[i].Name, Name))
               return typelist[i];

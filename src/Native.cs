@@ -177,6 +177,14 @@ public unsafe struct sTelsalinInterfaces
     public void* SetException; // void (tagGCHANDLE* h)
     /// <summary>Records a system error that happened while .NET code ran.</summary>
     public void* Syserror; // void (int code)
+    /// <summary>Runs an APL function on the interpreter thread; a nonzero *error is an APL error.</summary>
+    public void* Run; // Pocket* (void* space, char* name, int inst, Pocket* arg, int* error)
+    /// <summary>Queues a request for the interpreter thread; the reply is signalled at +172.</summary>
+    public void* AddRequest; // ThreadMap* (int state, ThreadMap* request, int flags)
+    /// <summary>The interpreter's loop for an APL thread, run on that thread's .NET thread.</summary>
+    public void* ThreadLoop; // void (ThreadMap* map)
+    /// <summary>Tells the interpreter that the APL thread of the map is being aborted.</summary>
+    public void* AbortThread; // void (ThreadMap* map)
     /// <summary>The atomic vector: the 256 characters of ⎕AV.</summary>
     public ushort* AV;
 }

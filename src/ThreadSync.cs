@@ -118,7 +118,7 @@ public class ThreadSync {
 	    int count = 1;
 	    do
 	    {
-		st = this._thread.ThreadState;
+		st = this._thread.ThreadState & ~ThreadState.AbortRequested; // Mono keeps the flag on a stopped thread
 		switch(st) {
 		case ThreadState.Stopped:
 		case ThreadState.Aborted:
@@ -135,7 +135,7 @@ public class ThreadSync {
 	    }
 	    while (count<200); 
 	EndOfLoop:
-	    st = this._thread.ThreadState;
+	    st = this._thread.ThreadState & ~ThreadState.AbortRequested;
 	    // Returns 1 only if the thread has actually stopped. A thread still alive after the wait
 	    // yields 0.
 	    if ((st==ThreadState.Stopped) || (st==ThreadState.Aborted)) {

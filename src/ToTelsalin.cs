@@ -41,7 +41,8 @@ public static class AppDomainThunks
     static readonly List<Delegate> alive = new List<Delegate>();
     public static readonly int Thunks = Build();
 
-    static bool Native(Type t) => t.IsPointer || t.IsPrimitive || t.IsEnum || t == typeof(void);
+    static bool Native(Type t) =>
+        t.IsPointer || t.IsPrimitive || t.IsEnum || t == typeof(void) || t.IsValueType && t.Assembly == typeof(Module1).Assembly;
 
     static unsafe int Build()
     {
@@ -137,6 +138,55 @@ public class ToTelsalin
 
     /// <summary>The interface block of the interpreter that this instance calls.</summary>
     internal unsafe sTelsalinInterfaces* sdyalog;
+
+    // The APL space whose functions run, the class, and the interpreter's thread (the one that
+    // made this instance).
+    readonly IntPtr space;
+    readonly int classdef;
+    readonly object weaks;
+    readonly uint thread = Module1.GetCurrentThreadId();
+
+    public unsafe ToTelsalin(IntPtr sdyalog, IntPtr space, int classdef, int cls, object weaks)
+    {
+        this.sdyalog = (sTelsalinInterfaces*)sdyalog;
+        this.space = space;
+        this.classdef = classdef;
+        this.weaks = weaks;
+    }
+
+    /// <summary>
+    /// Runs the APL function fn of instance inst with the argc arguments in args (one value, or
+    /// an object[]) and returns its result as a resultType, null without one. On the
+    /// interpreter's thread the function runs at once; from any other thread the call is queued
+    /// for it (CallApl). An APL error comes back as a TelsalinErrorException.
+    /// </summary>
+    public unsafe object Call(string fn, object unused, int inst, int argc, object args, Type resultType, int flags)
+    {
+        if (Module1.GetCurrentThreadId() != thread)
+        {
+            var request = (ThreadMap*)Module1.ProcessAlloc((uint)sizeof(ThreadMap));
+            *(int*)((byte*)request + 224) = (int)Module1.SaveObject(argc == 0 ? null : args);
+            *(int*)((byte*)request + 272) = (int)Module1.SaveObject(fn);
+            object value = null;
+            try
+            {
+                Module1.CallApl(sdyalog, request, ref value);
+            }
+            finally
+            {
+                Module1.ProcessFree(request);
+            }
+            return resultType == null || value == null || resultType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, resultType);
+        }
+        int error = 0;
+        Pocket* arg = argc == 0 ? null : Module1.ObjectToPock(sdyalog, args);
+        Pocket* result;
+        fixed (char* name = fn)
+            result = ((delegate* unmanaged[Cdecl]<void*, char*, int, Pocket*, int*, Pocket*>)sdyalog->Run)((void*)space, name, inst, arg, &error);
+        if (error != 0)
+            throw new TelsalinErrorException(error, "APL error " + error + " in " + fn);
+        return resultType == null || result == null ? null : Module1.PockToType(sdyalog, result, -1, resultType);
+    }
 
     /// <summary>
     /// The interface block of the interpreter that an object of an exported class calls (through

@@ -16,6 +16,18 @@ namespace TelsalinHost
         [DllImport("telsalinwin")]
         static extern void* HeapAlloc(void* heap, uint flags, uint size);
 
+        [DllImport("telsalinwin")]
+        public static extern void* CreateSemaphoreW(void* sa, int initial, int max, char* name);
+
+        [DllImport("telsalinwin")]
+        static extern void* CreateEventW(void* sa, int manual, int initial, char* name);
+
+        [DllImport("telsalinwin")]
+        static extern int SetEvent(void* h);
+
+        [DllImport("telsalinwin")]
+        public static extern uint WaitForSingleObject(void* h, uint ms);
+
         [DllImport("bid128", EntryPoint = "__bid128_from_string")]
         static extern BID_UINT128 DecimalFromString(byte[] text);
 
@@ -36,6 +48,36 @@ namespace TelsalinHost
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate void CodeFn(int code);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate Pocket* RunFn(void* space, char* name, int inst, Pocket* arg, int* error);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate ThreadMap* AddRequestFn(int state, ThreadMap* request, int flags);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void MapFn(ThreadMap* map);
+
+        /// <summary>
+        /// The APL functions of this workspace, each stood for by a C# function of its right
+        /// argument (null: none) and the instance it runs in. An APL error is an AplError.
+        /// </summary>
+        public readonly Dictionary<string, Func<IntPtr, int, IntPtr>> Functions = new Dictionary<string, Func<IntPtr, int, IntPtr>>();
+
+        /// <summary>An APL error, or a failure status of a request from another thread.</summary>
+        public class AplError : Exception
+        {
+            public readonly int Code;
+            public AplError(int code) { Code = code; }
+        }
+
+        /// <summary>The body of an APL thread: what runs on its .NET thread for its map.</summary>
+        public Action<IntPtr> ThreadBody;
+
+        /// <summary>The maps of the APL threads the bridge told of an abort.</summary>
+        public readonly List<IntPtr> Aborted = new List<IntPtr>();
+
+        readonly Queue<IntPtr> requests = new Queue<IntPtr>();
 
         delegate int InitBridgeFn(int sdyalog, char* name, tagGCHANDLE** idomain);
 
@@ -63,9 +105,95 @@ namespace TelsalinHost
             Interfaces->ObjectRef = Keep(new ObjectRefFn(h => Ref(h)));
             Interfaces->SetException = Keep(new HandleFn(h => LastException = h));
             Interfaces->Syserror = Keep(new CodeFn(code => Syserror = code));
+            Interfaces->Run = Keep(new RunFn(Run));
+            Interfaces->AddRequest = Keep(new AddRequestFn(AddRequest));
+            Interfaces->ThreadLoop = Keep(new MapFn(map => ThreadBody((IntPtr)map)));
+            Interfaces->AbortThread = Keep(new MapFn(map => { lock (Aborted) Aborted.Add((IntPtr)map); }));
             Interfaces->AV = (ushort*)Alloc(512);
             for (int i = 0; i < 256; i++)
                 Interfaces->AV[i] = AV[i];
+        }
+
+        Pocket* Run(void* space, char* name, int inst, Pocket* arg, int* error)
+        {
+            try
+            {
+                return (Pocket*)Functions[new string(name)]((IntPtr)arg, inst);
+            }
+            catch (AplError e)
+            {
+                *error = e.Code;
+                return null;
+            }
+        }
+
+        /// <summary>A function pocket (⎕OR) of the named function: kind 3, its name at +28.</summary>
+        public static Pocket* Function(string name)
+        {
+            Pocket* p = GetPocket(3, (uint)(30 + 2 * name.Length));
+            fixed (char* n = name)
+                Buffer.MemoryCopy(n, (byte*)p + 28, 2 * name.Length, 2 * name.Length);
+            return p;
+        }
+
+        // A request from another thread: the function's name and argument come as handles at
+        // +272 and +224; the reply is the same map, done (+8) and signalled at +172.
+        ThreadMap* AddRequest(int state, ThreadMap* request, int flags)
+        {
+            byte* r = (byte*)request;
+            *(int*)(r + 8) = state;
+            *(int*)(r + 172) = (int)CreateEventW(null, 1, 0, null);
+            lock (requests)
+            {
+                requests.Enqueue((IntPtr)request);
+                System.Threading.Monitor.PulseAll(requests);
+            }
+            return request;
+        }
+
+        /// <summary>
+        /// The interpreter thread's part of requests from other threads: runs each queued request
+        /// until count of them are done, or until timeout milliseconds pass.
+        /// </summary>
+        public int Serve(int count, int timeout = 10000)
+        {
+            int done = 0;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (done < count && clock.ElapsedMilliseconds < timeout)
+            {
+                IntPtr next;
+                lock (requests)
+                {
+                    if (requests.Count == 0)
+                    {
+                        System.Threading.Monitor.Wait(requests, 50);
+                        continue;
+                    }
+                    next = requests.Dequeue();
+                }
+                byte* r = (byte*)next;
+                try
+                {
+                    string name = Read(Data((tagGCHANDLE*)*(int*)(r + 272))).ToString();
+                    var arg = *(int*)(r + 224) == 0 ? null : Data((tagGCHANDLE*)*(int*)(r + 224));
+                    var result = (Pocket*)Functions[name]((IntPtr)arg, 0);
+                    *(int*)(r + 256) = 0;
+                    *(int*)(r + 260) = result != null ? 1 : 0;
+                    if (result != null)
+                    {
+                        *(int*)(r + 276) = (int)((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, Pocket*, tagGCHANDLE*>)Entry("PockToObject"))(Interfaces, result);
+                        *(int*)(r + 280) = 1;
+                    }
+                }
+                catch (AplError e)
+                {
+                    *(int*)(r + 256) = e.Code;
+                }
+                *(int*)(r + 8) = (int)SyncState.ts_done;
+                SetEvent((void*)*(int*)(r + 172));
+                done++;
+            }
+            return done;
         }
 
         /// <summary>

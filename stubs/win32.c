@@ -11,6 +11,7 @@
 #include <locale.h>
 #include <pthread.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/mman.h>
@@ -310,3 +311,83 @@ void Sleep(uint32_t ms)
 }
 
 uint32_t GetCurrentThreadId(void) { return (uint32_t)syscall(SYS_gettid); }
+
+/* Semaphores and events: signalled while count > 0; a wait takes one unless the event is manual. */
+typedef struct {
+    pthread_mutex_t m;
+    pthread_cond_t c;
+    int32_t count, max, manual;
+} waitable;
+
+static waitable *new_waitable(int32_t count, int32_t max, int32_t manual)
+{
+    waitable *w = HeapAlloc(0, 8, sizeof *w);
+    pthread_mutex_init(&w->m, 0);
+    pthread_cond_init(&w->c, 0);
+    w->count = count;
+    w->max = max;
+    w->manual = manual;
+    return w;
+}
+
+void *CreateSemaphoreW(void *sa, int32_t initial, int32_t max, const wc *name) { return new_waitable(initial, max, 0); }
+void *CreateEventW(void *sa, int32_t manual, int32_t initial, const wc *name) { return new_waitable(initial != 0, 1, manual != 0); }
+
+int ReleaseSemaphore(void *h, int32_t n, int32_t *prev)
+{
+    waitable *w = h;
+    pthread_mutex_lock(&w->m);
+    if (prev)
+        *prev = w->count;
+    int ok = w->count + n <= w->max;
+    if (ok) {
+        w->count += n;
+        pthread_cond_broadcast(&w->c);
+    }
+    pthread_mutex_unlock(&w->m);
+    return ok;
+}
+
+int SetEvent(void *h)
+{
+    waitable *w = h;
+    pthread_mutex_lock(&w->m);
+    w->count = 1;
+    pthread_cond_broadcast(&w->c);
+    pthread_mutex_unlock(&w->m);
+    return 1;
+}
+
+/* 0 when signalled, 0x102 (WAIT_TIMEOUT) after ms milliseconds; 0xFFFFFFFF waits for ever. */
+uint32_t WaitForSingleObject(void *h, uint32_t ms)
+{
+    waitable *w = h;
+    struct timespec until;
+    clock_gettime(CLOCK_REALTIME, &until);
+    until.tv_sec += ms / 1000;
+    until.tv_nsec += (long)(ms % 1000) * 1000000L;
+    if (until.tv_nsec >= 1000000000L) {
+        until.tv_sec++;
+        until.tv_nsec -= 1000000000L;
+    }
+    pthread_mutex_lock(&w->m);
+    while (w->count == 0)
+        if (ms == 0xFFFFFFFFu)
+            pthread_cond_wait(&w->c, &w->m);
+        else if (pthread_cond_timedwait(&w->c, &w->m, &until)) {
+            pthread_mutex_unlock(&w->m);
+            return 0x102;
+        }
+    if (!w->manual)
+        w->count--;
+    pthread_mutex_unlock(&w->m);
+    return 0;
+}
+
+/* No thread here has a message queue: posting only tells whether the thread is still there. */
+int PostThreadMessageW(uint32_t tid, uint32_t msg, uint32_t wparam, int32_t lparam)
+{
+    char path[64];
+    snprintf(path, sizeof path, "/proc/self/task/%u", tid);
+    return access(path, F_OK) == 0;
+}
