@@ -245,6 +245,39 @@ internal unsafe partial class Module1
         }
     }
 
+    /// <summary>
+    /// The folder the .NET Framework is installed in (Framework or Framework64), from the
+    /// InstallRoot value of the registry.
+    /// </summary>
+    static DirectoryInfo GetNetInstallDir(int is64bit)
+    {
+        HKEY__* key;
+        char* root = stackalloc char[520];
+        uint size = 1040, type;
+        int found;
+        fixed (char* sub = "SOFTWARE\\Microsoft\\.NETFramework")
+            found = RegOpenKeyExW((HKEY__*)unchecked((int)0x80000002), sub, 0, 0x20019u | (is64bit != 0 ? 0x100u : 0x200u), &key);
+        if (found != 0)
+            throw new DirectoryNotFoundException("No .NET Framework install folder");
+        fixed (char* name = "InstallRoot")
+            found = RegQueryValueExW(key, name, null, &type, (byte*)root, &size);
+        RegCloseKey(key);
+        if (found != 0)
+            throw new DirectoryNotFoundException("No .NET Framework install folder");
+        return new DirectoryInfo(new string(root));
+    }
+
+    /// <summary>Copies s with its terminator into buf of len characters: its length, 0 when it does not fit.</summary>
+    static int xr(string s, char* buf, int len)
+    {
+        if (s.Length >= len)
+            return 0;
+        fixed (char* c = s)
+            Buffer.MemoryCopy(c, buf, 2 * len, 2 * s.Length);
+        buf[s.Length] = '\0';
+        return s.Length;
+    }
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -260,8 +293,6 @@ internal unsafe partial class Module1
     internal static object APLWCHAR16ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLWCHAR32ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
 
-    static DirectoryInfo GetNetInstallDir(int is64bit) => throw Pending();
-    static int xr(string s, char* buf, int len) => throw Pending();
     internal static void vl(int bits, int isolated, int flags) => throw Pending();
     internal static char* vm(int bits, int isolated, int flags) => throw Pending();
     internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused) => throw Pending();

@@ -185,6 +185,8 @@ public unsafe struct sTelsalinInterfaces
     public void* ThreadLoop; // void (ThreadMap* map)
     /// <summary>Tells the interpreter that the APL thread of the map is being aborted.</summary>
     public void* AbortThread; // void (ThreadMap* map)
+    /// <summary>Takes one metadata entry: a type's full name, one of its members and the member's kind.</summary>
+    public void* Metadata; // void (char* type, char* member, int kind)
     /// <summary>The atomic vector: the 256 characters of ⎕AV.</summary>
     public ushort* AV;
 }

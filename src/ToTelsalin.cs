@@ -215,14 +215,45 @@ internal unsafe class MetadataReader
 {
     readonly sTelsalinInterfaces* sdyalog;
     public MetadataReader(sTelsalinInterfaces* sdyalog) { this.sdyalog = sdyalog; }
-    public int ReadAssembly(System.Reflection.Assembly a) => throw new NotImplementedException();
+
+    /// <summary>
+    /// Hands the interpreter each public type of the assembly and each of its public members (a
+    /// type's own entry has no member and kind 0); returns how many entries it handed.
+    /// </summary>
+    public int ReadAssembly(Assembly a)
+    {
+        int count = 0;
+        foreach (Type t in a.GetExportedTypes())
+        {
+            Entry(t.FullName, null, 0);
+            count++;
+            foreach (MemberInfo m in t.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
+            {
+                Entry(t.FullName, m.Name, (int)m.MemberType);
+                count++;
+            }
+        }
+        return count;
+    }
+
+    void Entry(string type, string member, int kind)
+    {
+        fixed (char* t = type)
+        fixed (char* m = member)
+            ((delegate* unmanaged[Cdecl]<char*, char*, int, void>)sdyalog->Metadata)(t, m, kind);
+    }
 }
 
-/// <summary>Hosts a WinForms control in an APL form.</summary>
-internal class TelsalinControlContainer
+/// <summary>The control that an APL form hosts: it holds the .NET control, filling it.</summary>
+internal class TelsalinControlContainer : System.Windows.Forms.UserControl
 {
-    public readonly System.Windows.Forms.Control Control;
-    public TelsalinControlContainer(System.Windows.Forms.Control control) { Control = control; }
+    public TelsalinControlContainer(System.Windows.Forms.Control control)
+    {
+        if (control == null)
+            return;
+        control.Dock = System.Windows.Forms.DockStyle.Fill;
+        Controls.Add(control);
+    }
 }
 
 /// <summary>Short names that a ⎕USING may give for an assembly of the framework.</summary>

@@ -693,7 +693,7 @@ unsafe partial class Module1
                 container = SaveObject(wrapper);
                 *(int*)pInner = (int) inner;
             } catch (Exception ex) {
-                GetInnerException(ex);
+                _DisplayException(sdyalog, GetInnerException(ex), 0);
             }
         }
 

@@ -58,6 +58,12 @@ namespace TelsalinHost
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate void MapFn(ThreadMap* map);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void MetadataFn(char* type, char* member, int kind);
+
+        /// <summary>The metadata entries the bridge handed: type, member (null for the type), kind.</summary>
+        public readonly List<(string Type, string Member, int Kind)> Metadata = new List<(string, string, int)>();
+
         /// <summary>
         /// The APL functions of this workspace, each stood for by a C# function of its right
         /// argument (null: none) and the instance it runs in. An APL error is an AplError.
@@ -109,6 +115,7 @@ namespace TelsalinHost
             Interfaces->AddRequest = Keep(new AddRequestFn(AddRequest));
             Interfaces->ThreadLoop = Keep(new MapFn(map => ThreadBody((IntPtr)map)));
             Interfaces->AbortThread = Keep(new MapFn(map => { lock (Aborted) Aborted.Add((IntPtr)map); }));
+            Interfaces->Metadata = Keep(new MetadataFn((type, member, kind) => Metadata.Add((new string(type), member == null ? null : new string(member), kind))));
             Interfaces->AV = (ushort*)Alloc(512);
             for (int i = 0; i < 256; i++)
                 Interfaces->AV[i] = AV[i];

@@ -391,3 +391,104 @@ int PostThreadMessageW(uint32_t tid, uint32_t msg, uint32_t wparam, int32_t lpar
     snprintf(path, sizeof path, "/proc/self/task/%u", tid);
     return access(path, F_OK) == 0;
 }
+
+/*
+ * The registry: read-only, from the file that TELSALIN_REGISTRY names, one value a line as
+ * HKEY_LOCAL_MACHINE\Key\Path\ValueName=text. Without the file no key is found. As on 64-bit
+ * Windows, the 32-bit view (KEY_WOW64_32KEY) of HKEY_LOCAL_MACHINE\SOFTWARE is under Wow6432Node.
+ */
+typedef struct {
+    char path[512];
+} regkey;
+
+static const char *hive(uintptr_t h)
+{
+    switch ((uint32_t)h) {
+    case 0x80000000u: return "HKEY_CLASSES_ROOT";
+    case 0x80000001u: return "HKEY_CURRENT_USER";
+    case 0x80000002u: return "HKEY_LOCAL_MACHINE";
+    default: return 0;
+    }
+}
+
+static void narrow(char *out, size_t n, const wc *s)
+{
+    size_t i = 0;
+    for (; s && s[i] && i + 1 < n; i++)
+        out[i] = (char)s[i];
+    out[i] = 0;
+}
+
+/* The data of value path\name in the registry file, or 0. */
+static char *reg_find(const char *path, const char *name, char *line, size_t n)
+{
+    const char *file = getenv("TELSALIN_REGISTRY");
+    FILE *f = file ? fopen(file, "r") : 0;
+    if (!f)
+        return 0;
+    char want[1100];
+    snprintf(want, sizeof want, "%s\\%s=", path, name);
+    char *found = 0;
+    while (!found && fgets(line, (int)n, f))
+        if (!strncasecmp(line, want, strlen(want))) {
+            found = line + strlen(want);
+            found[strcspn(found, "\r\n")] = 0;
+        }
+    fclose(f);
+    return found;
+}
+
+int32_t RegOpenKeyExW(void *h, const wc *sub, uint32_t options, uint32_t sam, void **out)
+{
+    char s[400], path[512];
+    narrow(s, sizeof s, sub);
+    const char *root = hive((uintptr_t)h);
+    if (root && (sam & 0x200) && !strncasecmp(s, "SOFTWARE\\", 9))
+        snprintf(path, sizeof path, "%s\\SOFTWARE\\Wow6432Node\\%s", root, s + 9);
+    else
+        snprintf(path, sizeof path, "%s\\%s", root ? root : ((regkey *)h)->path, s);
+    char line[1200], prefix[520];
+    snprintf(prefix, sizeof prefix, "%s\\", path);
+    const char *file = getenv("TELSALIN_REGISTRY");
+    FILE *f = file ? fopen(file, "r") : 0;
+    int found = 0;
+    while (f && !found && fgets(line, sizeof line, f))
+        found = !strncasecmp(line, prefix, strlen(prefix));
+    if (f)
+        fclose(f);
+    if (!found)
+        return 2; /* ERROR_FILE_NOT_FOUND */
+    regkey *k = HeapAlloc(0, 8, sizeof *k);
+    strcpy(k->path, path);
+    *out = k;
+    return 0;
+}
+
+/* A string value (REG_SZ, type 1) as UTF-16 with its terminator; *size is in bytes. */
+int32_t RegQueryValueExW(void *key, const wc *name, uint32_t *reserved, uint32_t *type, uint8_t *data, uint32_t *size)
+{
+    char n[256], line[1200];
+    narrow(n, sizeof n, name);
+    char *value = reg_find(((regkey *)key)->path, n, line, sizeof line);
+    if (!value)
+        return 2;
+    uint32_t need = (uint32_t)(strlen(value) + 1) * 2;
+    if (type)
+        *type = 1;
+    if (data && size && *size < need) {
+        *size = need;
+        return 234; /* ERROR_MORE_DATA */
+    }
+    if (data)
+        for (size_t i = 0; i <= strlen(value); i++)
+            ((wc *)data)[i] = (unsigned char)value[i];
+    if (size)
+        *size = need;
+    return 0;
+}
+
+int32_t RegCloseKey(void *key)
+{
+    HeapFree(0, 0, key);
+    return 0;
+}
