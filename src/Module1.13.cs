@@ -278,6 +278,23 @@ internal unsafe partial class Module1
         return s.Length;
     }
 
+    /// <summary>The path of the bridge DLL that an exported DLL of that bitness and isolation loads.</summary>
+    internal static string vl(int bits, int isolated, int flags) => typeof(Module1).Assembly.Location;
+
+    /// <summary>The file name of that bridge DLL, as text the caller keeps.</summary>
+    internal static char* vm(int bits, int isolated, int flags) => StringToHGlobal(Path.GetFileName(vl(bits, isolated, flags)));
+
+    /// <summary>
+    /// The interface block for the classes of an exported DLL: that of the interpreter running in
+    /// this process (no interpreter is started here for a DLL).
+    /// </summary>
+    internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused)
+    {
+        if (ToTelsalin.Host == null)
+            throw new InvalidOperationException("No Telsalin interpreter runs in this process");
+        return ToTelsalin.Host;
+    }
+
     // Later steps: the jobs these belong to are not joined up yet.
     static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
         new NotImplementedException(name);
@@ -293,9 +310,6 @@ internal unsafe partial class Module1
     internal static object APLWCHAR16ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLWCHAR32ToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
 
-    internal static void vl(int bits, int isolated, int flags) => throw Pending();
-    internal static char* vm(int bits, int isolated, int flags) => throw Pending();
-    internal static void* AllocAndInitSTelsalinForDLL(HINSTANCE__* hDll, object unused) => throw Pending();
 
     // APL to .NET.
 
@@ -360,7 +374,14 @@ internal unsafe partial class Module1
             case 0: case 7: case 8: case 9:
                 return APLCHARToObject(sdyalog, p, -1, typeof(object));
             case 6:
-                return rank == 0 ? PockToObject(sdyalog, (Pocket*)p->Val[0]) : PockToType(sdyalog, p, -1, typeof(object[]));
+                if (rank == 0)
+                    return PockToObject(sdyalog, (Pocket*)p->Val[0]);
+                var items = (Array)PockToType(sdyalog, p, -1, typeof(object[]));
+                if (!items.Cast<object>().All(o => o is string))
+                    return items;
+                Array texts = Array.CreateInstance(typeof(string), Enumerable.Range(0, items.Rank).Select(items.GetLength).ToArray());
+                Array.Copy(items, texts, items.Length);
+                return texts; // a nested array of strings is a string array
             case 14:
                 return rank == 0 ? new Dec128(*(BID_UINT128*)p->d()) : PockToType(sdyalog, p, -1, typeof(Dec128[]));
             default:

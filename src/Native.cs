@@ -124,8 +124,19 @@ public unsafe struct GetMethodDisplayFormArgs
 /// <summary>What the interpreter tells of a workspace to export.</summary>
 public unsafe struct tagDYALOGWORKSPACEINFO
 {
+    /// <summary>The version information: a matrix of attribute names and values.</summary>
     public Pocket* verInfo;
+    /// <summary>The export settings block; the strong-name key file's path is at +2600.</summary>
     public void* file;
+    /// <summary>The assembly's name, and the DLL's path (null: kept in the session, not saved).</summary>
+    public char* name;
+    public char* path;
+    /// <summary>8 isolated, 0x100000 strong name, 0x200000 delay sign.</summary>
+    public int flags;
+    public int isolation;
+    public int debug;
+    /// <summary>The interpreter's command line when the DLL runs.</summary>
+    public char* cmdline;
 }
 
 /// <summary>A 128-bit decimal float in the BID encoding.</summary>
@@ -187,6 +198,14 @@ public unsafe struct sTelsalinInterfaces
     public void* AbortThread; // void (ThreadMap* map)
     /// <summary>Takes one metadata entry: a type's full name, one of its members and the member's kind.</summary>
     public void* Metadata; // void (char* type, char* member, int kind)
+    /// <summary>Loads the workspace of an exported assembly; the space its classes live in.</summary>
+    public void* Workspace; // void* (char* name, byte* ws, int len, char* cmdline, int debug)
+    /// <summary>A new instance of an APL class (by id, or by name in the space) for a .NET object; its index.</summary>
+    public void* NewInstance; // int (void* space, int classId, char* className, tagGCHANDLE* netObject)
+    /// <summary>Releases an APL instance; nonzero when it was there.</summary>
+    public void* FreeInstance; // int (void* space, int inst)
+    /// <summary>Assigns a name (a field) in an instance, or in the class when inst is 0.</summary>
+    public void* Assign; // void (void* space, char* name, int inst, Pocket* value)
     /// <summary>The atomic vector: the 256 characters of ⎕AV.</summary>
     public ushort* AV;
 }

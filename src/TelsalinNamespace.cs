@@ -378,7 +378,7 @@ unsafe internal partial class TelsalinNamespace {
       // A non-negative interpreter index selects the static field; a negative one selects the
       // per-instance field.
       if(interpreter_arg_index >= 0)
-        IL.Emit(OpCodes.Stsfld, _StaticToTelsalinField);
+        IL.Emit(OpCodes.Stfld, _StaticToTelsalinField);
       else 						
         IL.Emit(OpCodes.Stfld,  _InstanceToTelsalinField);
     }
@@ -406,9 +406,10 @@ unsafe internal partial class TelsalinNamespace {
       IL.Emit(OpCodes.Ldstr,   this._AssemblyBuilder.GetName().Name );
       IL.Emit(OpCodes.Ldstr,   this._Name          );
       IL.Emit(OpCodes.Ldc_I4,  this._debug);
-      // Ldtoken on the type being built pushes a runtime type handle, passed where the constructor
-      // expects a Type.
+      // Ldtoken on the type being built pushes a runtime type handle, made a Type for the
+      // constructor.
       IL.Emit(OpCodes.Ldtoken, this._TypeBuilder);
+      IL.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
       IL.Emit(OpCodes.Ldnull                 );
       IL.Emit(OpCodes.Ldnull                 );
       IL.Emit(OpCodes.Ldarg,   interpreter_arg_index);

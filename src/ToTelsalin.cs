@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 /// <summary>
 /// The bridge's entry table for the interpreter: native function pointers to the entry functions,
@@ -143,15 +144,93 @@ public class ToTelsalin
     // made this instance).
     readonly IntPtr space;
     readonly int classdef;
+    readonly string className;
     readonly object weaks;
     readonly uint thread = Module1.GetCurrentThreadId();
+    int lastInstance;
 
+    /// <summary>The link of a delegate or event handler to its APL function.</summary>
     public unsafe ToTelsalin(IntPtr sdyalog, IntPtr space, int classdef, int cls, object weaks)
     {
         this.sdyalog = (sTelsalinInterfaces*)sdyalog;
         this.space = space;
         this.classdef = classdef;
         this.weaks = weaks;
+    }
+
+    /// <summary>The link of a class exported in the session: the interpreter, its space, the class id.</summary>
+    public unsafe ToTelsalin(IntPtr sdyalog, IntPtr ptrs, int idxTemplate, int debug)
+        : this(sdyalog, ptrs, idxTemplate, 0, null)
+    {
+    }
+
+    static readonly System.Collections.Generic.Dictionary<Assembly, IntPtr> workspaces = new System.Collections.Generic.Dictionary<Assembly, IntPtr>();
+
+    /// <summary>
+    /// The link of a class of an exported DLL: the interpreter of this process takes the
+    /// workspace the DLL carries (once per DLL), with the DLL's command line and debug setting.
+    /// </summary>
+    public unsafe ToTelsalin(Assembly asm, string assemblyName, string className, int debug, Type type, string s1, string s2, Telsalin.TelsalinInterpreter interp)
+    {
+        sdyalog = (sTelsalinInterfaces*)Module1.AllocAndInitSTelsalinForDLL(null);
+        this.className = className;
+        lock (workspaces)
+            if (!workspaces.TryGetValue(asm, out space))
+            {
+                byte[] ws = ((TelsalinNet.BinaryAttribute)Attribute.GetCustomAttribute(asm, typeof(TelsalinNet.BinaryAttribute)))?.Data ?? new byte[0];
+                string cmdline = ((TelsalinNet.TelsalinCommandLineAttribute)Attribute.GetCustomAttribute(asm, typeof(TelsalinNet.TelsalinCommandLineAttribute)))?.CommandLine;
+                debug |= ((TelsalinNet.TelsalinDebugAttribute)Attribute.GetCustomAttribute(asm, typeof(TelsalinNet.TelsalinDebugAttribute)))?.Debug ?? 0;
+                fixed (char* n = assemblyName)
+                fixed (byte* w = ws)
+                fixed (char* c = cmdline)
+                    space = (IntPtr)((delegate* unmanaged[Cdecl]<char*, byte*, int, char*, int, void*>)sdyalog->Workspace)(n, w, ws.Length, c, debug);
+                workspaces[asm] = space;
+            }
+    }
+
+    /// <summary>Makes the APL instance of the class for the .NET object; its index.</summary>
+    public unsafe int InstanceCreate(object netObject, object unused)
+    {
+        fixed (char* n = className)
+            lastInstance = ((delegate* unmanaged[Cdecl]<void*, int, char*, tagGCHANDLE*, int>)sdyalog->NewInstance)((void*)space, classdef, n, Module1.SaveObjectWeak(netObject));
+        Interlocked.Increment(ref CreateCount);
+        return lastInstance;
+    }
+
+    /// <summary>Releases the APL instance idx unless it is disposed already; 1 when it was released.</summary>
+    public unsafe int InstanceDispose(int idx, int mode, int disposed)
+    {
+        if (disposed != 0)
+            return 0;
+        Interlocked.Increment(ref DisposeCount);
+        return ((delegate* unmanaged[Cdecl]<void*, int, int>)sdyalog->FreeInstance)((void*)space, idx);
+    }
+
+    /// <summary>Releases the last APL instance this link made (when an object is finalized).</summary>
+    public void InstanceDestroy() => InstanceDispose(lastInstance, 1, 0);
+
+    /// <summary>Gives a field of a new object the initial value that its APL class declares.</summary>
+    public void InitializeInstanceField(object obj, Type type, string fieldName)
+    {
+        FieldInfo f = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        f.SetValue(obj, Call(fieldName, null, 0, 0, null, f.FieldType, 0));
+    }
+
+    /// <summary>Gives a shared field of the class its initial value from the APL class.</summary>
+    public void InitializeSharedField(Type type, string fieldName)
+    {
+        FieldInfo f = type.GetField(fieldName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        f.SetValue(null, Call(fieldName, null, 0, 0, null, f.FieldType, 0));
+    }
+
+    /// <summary>The value of a triggered field of instance idx (0: the class).</summary>
+    public object GetTriggeredField(int idx, string name, Type type) => Call(name, null, idx, 0, null, type, 0);
+
+    /// <summary>Assigns a triggered field, which runs its trigger in the interpreter.</summary>
+    public unsafe void SetTriggeredField(ToTelsalin shared, int idx, string name, object value, Type type)
+    {
+        fixed (char* n = name)
+            ((delegate* unmanaged[Cdecl]<void*, char*, int, Pocket*, void>)sdyalog->Assign)((void*)space, n, idx, Module1.ObjectToPock(sdyalog, value));
     }
 
     /// <summary>
@@ -200,14 +279,6 @@ public class ToTelsalin
                     return to.sdyalog;
         return null;
     }
-}
-
-/// <summary>An exported function's name and signature.</summary>
-internal class FunctionDefinition
-{
-    public string Name;
-    public Type[] ArgTypes;
-    public Type ReturnType;
 }
 
 /// <summary>Reads an assembly's metadata into the interpreter.</summary>

@@ -61,6 +61,28 @@ namespace TelsalinHost
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate void MetadataFn(char* type, char* member, int kind);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void* WorkspaceFn(char* name, byte* ws, int len, char* cmdline, int debug);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate int NewInstanceFn(void* space, int classId, char* className, tagGCHANDLE* netObject);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate int FreeInstanceFn(void* space, int inst);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate void AssignFn(void* space, char* name, int inst, Pocket* value);
+
+        /// <summary>The variables of the APL instances (0: of the classes), by instance and name.</summary>
+        public readonly Dictionary<(int, string), IntPtr> Variables = new Dictionary<(int, string), IntPtr>();
+
+        /// <summary>The APL instances and the handle of the .NET object of each.</summary>
+        public readonly Dictionary<int, IntPtr> Instances = new Dictionary<int, IntPtr>();
+
+        /// <summary>The workspaces that exported DLLs brought, with their bytes.</summary>
+        public readonly List<(string Name, byte[] Bytes)> Workspaces = new List<(string, byte[])>();
+        int nextInstance = 1;
+
         /// <summary>The metadata entries the bridge handed: type, member (null for the type), kind.</summary>
         public readonly List<(string Type, string Member, int Kind)> Metadata = new List<(string, string, int)>();
 
@@ -116,6 +138,16 @@ namespace TelsalinHost
             Interfaces->ThreadLoop = Keep(new MapFn(map => ThreadBody((IntPtr)map)));
             Interfaces->AbortThread = Keep(new MapFn(map => { lock (Aborted) Aborted.Add((IntPtr)map); }));
             Interfaces->Metadata = Keep(new MetadataFn((type, member, kind) => Metadata.Add((new string(type), member == null ? null : new string(member), kind))));
+            Interfaces->Workspace = Keep(new WorkspaceFn((name, ws, len, cmdline, debug) =>
+            {
+                var bytes = new byte[len];
+                Marshal.Copy((IntPtr)ws, bytes, 0, len);
+                Workspaces.Add((new string(name), bytes));
+                return (void*)Workspaces.Count;
+            }));
+            Interfaces->NewInstance = Keep(new NewInstanceFn((space, id, name, h) => { Instances[nextInstance] = (IntPtr)h; return nextInstance++; }));
+            Interfaces->FreeInstance = Keep(new FreeInstanceFn((space, inst) => Instances.Remove(inst) ? 1 : 0));
+            Interfaces->Assign = Keep(new AssignFn((space, name, inst, value) => Variables[(inst, new string(name))] = (IntPtr)value));
             Interfaces->AV = (ushort*)Alloc(512);
             for (int i = 0; i < 256; i++)
                 Interfaces->AV[i] = AV[i];
@@ -125,7 +157,12 @@ namespace TelsalinHost
         {
             try
             {
-                return (Pocket*)Functions[new string(name)]((IntPtr)arg, inst);
+                string n = new string(name);
+                if (Functions.TryGetValue(n, out Func<IntPtr, int, IntPtr> f))
+                    return (Pocket*)f((IntPtr)arg, inst);
+                if (Variables.TryGetValue((inst, n), out IntPtr v) || Variables.TryGetValue((0, n), out v))
+                    return (Pocket*)v;
+                throw new AplError(6); // VALUE ERROR
             }
             catch (AplError e)
             {
@@ -134,13 +171,40 @@ namespace TelsalinHost
             }
         }
 
-        /// <summary>A function pocket (⎕OR) of the named function: kind 3, its name at +28.</summary>
-        public static Pocket* Function(string name)
+        /// <summary>A symbol: its name at +28.</summary>
+        public static Pocket* Symbol(string name)
         {
-            Pocket* p = GetPocket(3, (uint)(30 + 2 * name.Length));
+            Pocket* p = GetPocket(0x58D5, (uint)(30 + 2 * name.Length));
             fixed (char* n = name)
                 Buffer.MemoryCopy(n, (byte*)p + 28, 2 * name.Length, 2 * name.Length);
             return p;
+        }
+
+        /// <summary>
+        /// A function (⎕OR): kind 3, its name at +28; its name table at +12 and its first token
+        /// (name 0 of the table) at +16; its declaration lines (:Access, :Signature ...) at +20.
+        /// </summary>
+        public static Pocket* Function(string name, params string[] declarations)
+        {
+            Pocket* p = Symbol(name);
+            p->pData = 3;
+            var names = (int*)Alloc(16);
+            names[3] = (int)Symbol(name); // slot 0, at +12
+            var tokens = (byte*)Alloc(16);
+            tokens[13] = 112; // token 112: name 0
+            ((int*)p)[3] = (int)names;
+            ((int*)p)[4] = (int)tokens;
+            ((int*)p)[5] = (int)Nested(Array.ConvertAll(declarations, d => (IntPtr)Text(d)));
+            return p;
+        }
+
+        /// <summary>A slot (LOCALP) array holding these pockets.</summary>
+        public static LOCALP* Slots(params IntPtr[] pockets)
+        {
+            var lp = (LOCALP*)Alloc(4 * pockets.Length);
+            for (int i = 0; i < pockets.Length; i++)
+                lp[i].p = (Pocket*)pockets[i];
+            return lp;
         }
 
         // A request from another thread: the function's name and argument come as handles at

@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Reflection;
+using TelsalinHost;
+using Xunit;
+using static TelsalinHost.Interpreter;
+
+// Job 19: APL classes of the stand-in exported as .NET types, in a saved DLL or in the session,
+// whose members call the stand-in's APL functions.
+public unsafe class ExportTests
+{
+    readonly Interpreter apl = new Interpreter();
+    readonly tagGCHANDLE* cache;
+
+    public ExportTests()
+    {
+        apl.Start();
+        cache = apl.Using("mscorlib.dll");
+    }
+
+    static Pocket* Int(int i) => Make(4, new int[0], new[] { i });
+
+    tagGCHANDLE* NewWorkspace(string name, string path, int ptrs, params string[] versionInfo)
+    {
+        var info = (tagDYALOGWORKSPACEINFO*)Alloc(sizeof(tagDYALOGWORKSPACEINFO));
+        info->verInfo = Make(6, new[] { versionInfo.Length / 2, 2 }, Array.ConvertAll(versionInfo, v => (IntPtr)Text(v)));
+        info->file = Alloc(2700);
+        info->name = (char*)Marshal(name);
+        info->path = path == null ? null : (char*)Marshal(path);
+        return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagDYALOGWORKSPACEINFO*, int, tagGCHANDLE*>)apl.Entry("_NewWorkspace"))(apl.Interfaces, info, ptrs);
+    }
+
+    static IntPtr Marshal(string s) => (IntPtr)Text(s + "\0")->d();
+
+    tagGCHANDLE* NewClass(tagGCHANDLE* ws, string name, string @base, LOCALP* cls)
+    {
+        fixed (char* n = name)
+        fixed (char* b = @base)
+        fixed (char* none = "")
+            return ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, LOCALP*, int, char*, char*, char*, char*, tagGCHANDLE*, uint, tagGCHANDLE*>)apl.Entry("_NewNamespace"))(
+                ws, null, cls, 1, n, b, none, none, cache, 0);
+    }
+
+    void Emit(tagGCHANDLE* ws, tagGCHANDLE* ns, string fn, params string[] declarations) =>
+        Assert.Equal(1, ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, LOCALP*, int>)apl.Entry("_EmitFunction"))(ws, ns, Slots((IntPtr)Function(fn, declarations))));
+
+    tagGCHANDLE* Finish(tagGCHANDLE* ws, tagGCHANDLE* ns, LOCALP* cls, string wsid)
+    {
+        Assert.Equal(1, ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, LOCALP*, int>)apl.Entry("_FinalizeNamespace"))(ns, cls));
+        fixed (char* id = wsid)
+            return ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, char*, char*, char*, tagGCHANDLE*>)apl.Entry("_FinalizeWorkspace"))(ws, null, null, id);
+    }
+
+    [Fact]
+    public void AnExportedDllCallsTheInterpreter()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "telsalin-export-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string dll = Path.Combine(dir, "Greetings.dll"), wsid = Path.Combine(dir, "Greetings.dws");
+        File.WriteAllBytes(wsid, new byte[] { 1, 2, 3 });
+        apl.Functions["Make"] = (arg, inst) => { apl.Variables[(inst, "Who")] = arg; return IntPtr.Zero; };
+        apl.Functions["Greet"] = (arg, inst) => (IntPtr)Text("Hello " + Read((Pocket*)arg) + " from " + Read((Pocket*)apl.Variables[(inst, "Who")]));
+        apl.Functions["Size"] = (arg, inst) => (IntPtr)Int(42);
+        apl.Variables[(0, "Count")] = (IntPtr)Int(5);
+
+        tagGCHANDLE* ws = NewWorkspace("Greetings", dll, 0, "AssemblyVersion", "1.2.3.4", "AssemblyTitle", "Greetings");
+        LOCALP* cls = Slots((IntPtr)Function("Greeter"));
+        tagGCHANDLE* ns = NewClass(ws, "Greeter", "", cls);
+        Emit(ws, ns, "Make", ":Access Public", ":Implements Constructor", ":Signature ctor String who");
+        Emit(ws, ns, "Greet", ":Access Public", ":Signature String←Greet String whom");
+        Emit(ws, ns, "Size", ":Access Public", ":Signature Int32←get_Size");
+        var field = (delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, LOCALP*, uint, int>)apl.Entry("_EmitField");
+        field(ws, ns, Slots((IntPtr)Symbol("Count"), (IntPtr)Text("Int32")), 4);
+        field(ws, ns, Slots((IntPtr)Symbol("Mood"), (IntPtr)Text("String")), 2);
+        ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, LOCALP*, int>)apl.Entry("_EmitEvent"))(ws, ns, Slots((IntPtr)Symbol("Greeted"), (IntPtr)Text("EventHandler")));
+        Assert.True(Finish(ws, ns, cls, wsid) != null, apl.Session.ToString());
+
+        Assembly saved = Assembly.LoadFile(dll);
+        Assert.Equal(new Version(1, 2, 3, 4), saved.GetName().Version);
+        Assert.Equal("Greetings", saved.GetCustomAttribute<AssemblyTitleAttribute>().Title);
+        Assert.Equal(new byte[] { 1, 2, 3 }, saved.GetCustomAttribute<TelsalinNet.BinaryAttribute>().Data);
+
+        long created = Telsalin.Diagnostics.CreateCount, disposed = Telsalin.Diagnostics.DisposeCount;
+        Type greeter = saved.GetType("Greeter");
+        dynamic g = Activator.CreateInstance(greeter, "World");
+        Assert.Equal("Hello Bob from World", g.Greet("Bob"));
+        Assert.Equal(5, g.Count);
+        Assert.Equal(42, g.Size);
+        g.Mood = "happy";
+        Assert.Equal("happy", g.Mood);
+        Assert.NotNull(greeter.GetEvent("Greeted"));
+        Assert.Equal(created + 1, Telsalin.Diagnostics.CreateCount);
+        Assert.Single(apl.Instances);
+        ((IDisposable)g).Dispose();
+        Assert.Equal(disposed + 1, Telsalin.Diagnostics.DisposeCount);
+        Assert.Empty(apl.Instances);
+        Assert.Equal(("Greetings", 3), (apl.Workspaces[0].Name, apl.Workspaces[0].Bytes.Length));
+    }
+
+    [Fact]
+    public void AnInSessionClassOverridesADotNetVirtual()
+    {
+        apl.Functions["Shout"] = (arg, inst) => (IntPtr)Text("SHOUT " + inst);
+        tagGCHANDLE* ws = NewWorkspace("Session", null, 7, "AssemblyVersion", "1.0");
+        LOCALP* cls = Slots((IntPtr)Function("Shouter"));
+        tagGCHANDLE* ns = NewClass(ws, "Shouter", "Object", cls);
+        string[] shout = { ":Access Public Override", ":Signature String←ToString" };
+        var overrides = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, LOCALP*, uint>)apl.Entry("_FindOverrideTargets");
+        Assert.Equal(1u, overrides(apl.Interfaces, apl.TypeOf(cache, "System.Object"), cache, Slots((IntPtr)Function("Shout", shout))));
+        Emit(ws, ns, "Shout", shout);
+        var built = (System.Reflection.Emit.AssemblyBuilder)Module1.GetSavedObject(Finish(ws, ns, cls, null));
+        object s = Activator.CreateInstance(built.GetType("Shouter"));
+        Assert.Equal("SHOUT 1", s.ToString());
+        Assert.Equal("Shouter", built.GetType("Shouter").GetMethod("$BASEToString").Invoke(s, null));
+    }
+}
