@@ -295,11 +295,6 @@ internal unsafe partial class Module1
         return ToTelsalin.Host;
     }
 
-    // Later steps: the jobs these belong to are not joined up yet.
-    static Exception Pending([System.Runtime.CompilerServices.CallerMemberName] string name = null) =>
-        new NotImplementedException(name);
-
-
     // DateTime is offered by no element type, as for the other APL*ToDateTime.
     internal static object APLBOOLToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;
     internal static object APLNCHARToDateTime(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) => null;

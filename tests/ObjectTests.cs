@@ -62,13 +62,20 @@ public unsafe class ObjectTests
         Assert.Equal("0", Show(apl.Call(byRefType, result, "Value", null)));
     }
 
-    [Fact]
-    public void IndexersAndTheDefaultPropertyOfAnArray()
+    /// <summary>A List of 5 and 7.</summary>
+    tagGCHANDLE* NewList(out tagGCHANDLE* listType)
     {
-        tagGCHANDLE* listType = T("System.Collections.Generic.List`1[System.Int32]");
+        listType = T("System.Collections.Generic.List`1[System.Int32]");
         tagGCHANDLE* list = apl.New(listType, null);
         apl.Call(listType, list, "Add", Int(5));
         apl.Call(listType, list, "Add", Int(7));
+        return list;
+    }
+
+    [Fact]
+    public void IndexersAndTheDefaultPropertyOfAnArray()
+    {
+        tagGCHANDLE* list = NewList(out tagGCHANDLE* listType);
         Assert.Equal("7", Show(apl.Call(listType, list, "Item", Int(1))));
         apl.Call(listType, list, "Item", Nested((IntPtr)Int(0), (IntPtr)Int(9)));
         Assert.Equal(new List<int> { 9, 7 }, Obj(list));
@@ -128,10 +135,7 @@ public unsafe class ObjectTests
     [Fact]
     public void AListIsEnumeratedOneByOneAndAllAtOnce()
     {
-        tagGCHANDLE* listType = T("System.Collections.Generic.List`1[System.Int32]");
-        tagGCHANDLE* list = apl.New(listType, null);
-        apl.Call(listType, list, "Add", Int(5));
-        apl.Call(listType, list, "Add", Int(7));
+        tagGCHANDLE* list = NewList(out tagGCHANDLE* listType);
         var create = (delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*>)apl.Entry("_EnumeratorCreate");
         var next = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, LOCALP*, int>)apl.Entry("_EnumeratorGetNext");
         tagGCHANDLE* e = create(list);
