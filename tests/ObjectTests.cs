@@ -8,7 +8,11 @@ using static TelsalinHost.Interpreter;
 public class Counter
 {
     public int Count = 3;
+    public Counter() { }
+    public Counter(int start) { Count = start; }
 }
+
+public class Tally : Counter { }
 
 // Jobs 6 to 13, run from the stand-in through the entry table: construct, call, properties and
 // indexers, fields, operators, enumerators, sorting, dispose.
@@ -165,6 +169,35 @@ public unsafe class ObjectTests
             Assert.Equal(0, sort(apl.Interfaces, handles, 3, up));
             Assert.Equal(up == 1 ? new[] { 2, 1, 0 } : new[] { 0, 1, 2 }, new[] { handles[0], handles[1], handles[2] });
         }
+    }
+
+    [Fact]
+    public void BaseConstructorsRunOnTheNewObject()
+    {
+        tagGCHANDLE* tally = apl.New(T("Tally"), null);
+        var call = (tagNET_FROM_APL*)Alloc(sizeof(tagNET_FROM_APL));
+        call->tSavePos = T("Tally");
+        call->ema.largs.p = Int(8);
+        int n = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)apl.Entry("_FindBaseConstructorMatch"))(apl.Interfaces, call);
+        Assert.True(n >= 0);
+        call->nobj = tally;
+        call->nmethod = n;
+        Assert.Equal(0, ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)apl.Entry("_CallBaseConstructor", 1))(apl.Interfaces, call));
+        Assert.Equal(8, ((Counter)Obj(tally)).Count);
+
+        var args = (strExecuteMethodArgs*)Alloc(sizeof(strExecuteMethodArgs));
+        args->tSavePos = tally;
+        args->classPos = T("Tally");
+        args->largs.p = Int(11);
+        Assert.Equal(0, ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, strExecuteMethodArgs*, int>)apl.Entry("_CallBaseConstructor", 0))(apl.Interfaces, args));
+        Assert.Equal(11, ((Counter)Obj(tally)).Count);
+    }
+
+    [Fact]
+    public void ANullResultIsNull()
+    {
+        Pocket* r = apl.Call(T("System.Environment"), null, "GetEnvironmentVariable", Text("NO_SUCH_VARIABLE_HERE"));
+        Assert.IsType<Telsalin.Null>(Obj(Handle(r)));
     }
 
     [Fact]
