@@ -32,13 +32,14 @@ public unsafe class ExportTests
 
     static IntPtr Marshal(string s) => (IntPtr)Text(s + "\0")->d();
 
-    tagGCHANDLE* NewClass(tagGCHANDLE* ws, string name, string @base, LOCALP* cls)
+    tagGCHANDLE* NewClass(tagGCHANDLE* ws, string name, string @base, LOCALP* cls, string ints = "", tagGCHANDLE* outer = null)
     {
         fixed (char* n = name)
         fixed (char* b = @base)
+        fixed (char* i = ints)
         fixed (char* none = "")
             return ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, LOCALP*, int, char*, char*, char*, char*, tagGCHANDLE*, uint, tagGCHANDLE*>)apl.Entry("_NewNamespace"))(
-                ws, null, cls, 1, n, b, none, none, cache, 0);
+                ws, outer, cls, 1, n, b, i, none, cache, 0);
     }
 
     void Emit(tagGCHANDLE* ws, tagGCHANDLE* ns, string fn, params string[] declarations) =>
@@ -98,19 +99,33 @@ public unsafe class ExportTests
     }
 
     [Fact]
-    public void AnInSessionClassOverridesADotNetVirtual()
+    public void AnInSessionClassOverridesAndImplementsDotNetMembers()
     {
         apl.Functions["Shout"] = (arg, inst) => (IntPtr)Text("SHOUT " + inst);
+        apl.Functions["Compare"] = (arg, inst) => (IntPtr)Int(-1);
+        apl.Functions["Start"] = (arg, inst) => IntPtr.Zero;
         tagGCHANDLE* ws = NewWorkspace("Session", null, 7, "AssemblyVersion", "1.0");
         LOCALP* cls = Slots((IntPtr)Function("Shouter"));
-        tagGCHANDLE* ns = NewClass(ws, "Shouter", "Object", cls);
+        tagGCHANDLE* ns = NewClass(ws, "Shouter", "Object", cls, "System.IComparable");
         string[] shout = { ":Access Public Override", ":Signature String←ToString" };
         var overrides = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, LOCALP*, uint>)apl.Entry("_FindOverrideTargets");
         Assert.Equal(1u, overrides(apl.Interfaces, apl.TypeOf(cache, "System.Object"), cache, Slots((IntPtr)Function("Shout", shout))));
         Emit(ws, ns, "Shout", shout);
-        var built = (System.Reflection.Emit.AssemblyBuilder)Module1.GetSavedObject(Finish(ws, ns, cls, null));
-        object s = Activator.CreateInstance(built.GetType("Shouter"));
+        Emit(ws, ns, "Compare", ":Access Public", ":Implements Method System.IComparable.CompareTo", ":Signature Int32←CompareTo Object other");
+        Emit(ws, ns, "Start", ":Access Public", ":Implements Constructor", ":Attribute System.Obsolete not yet", ":Signature ctor Int32 size");
+        Emit(ws, ns, "Shout", ":Access Public WebMethod", ":Signature String←Call");
+        LOCALP* inner = Slots((IntPtr)Function("Inner"));
+        tagGCHANDLE* nested = NewClass(ws, "Inner", "", inner, "", ns);
+        Assert.Equal(1, ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, LOCALP*, int>)apl.Entry("_FinalizeNamespace"))(ns, cls));
+        var built = (System.Reflection.Emit.AssemblyBuilder)Module1.GetSavedObject(Finish(ws, nested, inner, null));
+
+        Type shouter = built.GetType("Shouter");
+        object s = Activator.CreateInstance(shouter, 3);
         Assert.Equal("SHOUT 1", s.ToString());
-        Assert.Equal("Shouter", built.GetType("Shouter").GetMethod("$BASEToString").Invoke(s, null));
+        Assert.Equal("Shouter", shouter.GetMethod("$BASEToString").Invoke(s, null));
+        Assert.Equal(-1, ((IComparable)s).CompareTo(null));
+        Assert.Equal("not yet", shouter.GetConstructor(new[] { typeof(int) }).GetCustomAttribute<ObsoleteAttribute>().Message);
+        Assert.Single(shouter.GetMethod("Call").GetCustomAttributes(true), a => a.GetType().Name == "WebMethodAttribute");
+        Assert.NotNull(built.GetType("Shouter+Inner"));
     }
 }
