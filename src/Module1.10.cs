@@ -870,7 +870,7 @@ internal partial class Module1
 				num = el;
 			}
 			int number = num;
-			result = DecfToDouble(*(BID_UINT128*)((long)(((int)(*(int*)((long)p + 8u) >> 4 & 0xF) * 4) + (long)p + 12u + (long)number * 16L)));
+			result = decf_to_double(*(BID_UINT128*)((long)(((int)(*(int*)((long)p + 8u) >> 4 & 0xF) * 4) + (long)p + 12u + (long)number * 16L)));
 		}
 		return result;
 	}

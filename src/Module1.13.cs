@@ -41,7 +41,6 @@ internal unsafe partial class Module1
     static BID_UINT128 qz => bid128_from_int32(0);
     static BID_UINT128 ra => bid128_from_int32(1);
 
-    internal static double DecfToDouble(BID_UINT128 x) => decf_to_double(x);
     internal static double DecfToDouble(bool b) => b ? 1.0 : 0.0;
     internal static float DecfToSingle(BID_UINT128 x) => (float)decf_to_double(x);
     internal static float DecfToSingle(bool b) => b ? 1f : 0f;

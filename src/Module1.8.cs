@@ -849,7 +849,7 @@ internal partial class Module1
 				{
 					BID_UINT128* ptr4 = ptr;
 					ptr = ptr4 + 1;
-					arrayPtr.SetValue(Module1.DecfToDouble(*ptr4), array);
+					arrayPtr.SetValue(Module1.decf_to_double(*ptr4), array);
 				}
 				if (num4 < num5)
 				{
