@@ -318,6 +318,11 @@ internal unsafe partial class Module1
             return null;
         if ((p->pData & 15) == 5)
             return NSRtoObject(sdyalog, p);
+        if (_IsFunction(p) != null && IsDelegate(t) != 0)
+        {
+            LOCALP fn = p;
+            return CreateDelegate(sdyalog, t, &fn, 0);
+        }
         Type et = t.IsArray ? t.GetElementType() : t;
         return PockToSimpleValueType(sdyalog, p, el, t, TypeIndex(et));
     }
@@ -431,19 +436,28 @@ internal unsafe partial class Module1
             return MatchObject(sdyalog, p, t, tcode);
         if (t.IsArray)
             tcode = Type.GetTypeCode(t.GetElementType());
-        switch ((p->pData >> 8) & 15)
+        uint type = (p->pData >> 8) & 15;
+        int cost;
+        switch (type)
         {
             case 0: case 7: case 8: case 9: // several characters are never one Char
-                return tcode == TypeCode.Char && !t.IsArray && Bound(p) != 1 ? 0 : MatchChar(p, t, tcode);
-            case 1: return MatchBoolean(p, t, tcode);
-            case 2: return MatchInt8(p, t, tcode);
-            case 3: return MatchInt16(p, t, tcode);
-            case 4: return MatchInt32(p, t, tcode);
-            case 5: return MatchDouble(p, t, tcode);
-            case 6: return MatchNested(sdyalog, p, t, tcode);
-            case 14: return MatchDecimal(p, t, tcode);
+                cost = tcode == TypeCode.Char && !t.IsArray && Bound(p) != 1 ? 0 : MatchChar(p, t, tcode); break;
+            case 1: cost = MatchBoolean(p, t, tcode); break;
+            case 2: cost = MatchInt8(p, t, tcode); break;
+            case 3: cost = MatchInt16(p, t, tcode); break;
+            case 4: cost = MatchInt32(p, t, tcode); break;
+            case 5: cost = MatchDouble(p, t, tcode); break;
+            case 6: cost = MatchNested(sdyalog, p, t, tcode); break;
+            case 14: cost = MatchDecimal(p, t, tcode); break;
             default: return 0;
         }
+        // Where the matchers give 0: any data fits an object (below every real match), and
+        // integers fit Int64 and UInt64 (booleans as they fit the other integer types).
+        if (cost == 0 && t == typeof(object))
+            return 1;
+        if (cost == 0 && type >= 1 && type <= 4 && (tcode == TypeCode.Int64 || tcode == TypeCode.UInt64))
+            return type == 1 ? 50 : 100;
+        return cost;
     }
 
     /// <summary>1 when t has an implicit conversion from the type of the object p refers to.</summary>
@@ -460,6 +474,9 @@ internal unsafe partial class Module1
     /// <summary>The item of an enclosed scalar; any other pocket itself.</summary>
     static Pocket* Data(Pocket* p) =>
         (p->pData & 0xff) == 7 ? (Pocket*)p->Val[0] : p;
+
+    /// <summary>A simple array of characters.</summary>
+    static bool IsCharacters(Pocket* p) => (p->pData & 15) == 15 && Array.IndexOf(new uint[] { 0, 7, 8, 9 }, (p->pData >> 8) & 15) >= 0;
 
     /// <summary>
     /// The number of arguments in p: none for null, the items of a vector, else one.
@@ -484,7 +501,11 @@ internal unsafe partial class Module1
                 continue;
             if (ps.Length != n && (ps.Length != 1 || n == 0))
                 continue;
-            int cost = ps.Length == 0 ? 1 : ParameterMatchCost(sdyalog, p, ps);
+            // Several items go to one parameter as a whole: text to any, else only to an array or object.
+            Type one = ps.Length == 1 && n > 1 ? ps[0].ParameterType : null;
+            if (one != null && !one.IsArray && one != typeof(object) && !IsCharacters(p))
+                continue;
+            int cost = ps.Length == 0 ? 1 : one != null ? CallCanCoerce(sdyalog, p, one, Type.GetTypeCode(one)) : ParameterMatchCost(sdyalog, p, ps);
             if (cost > bestCost)
             {
                 best = i;
@@ -496,15 +517,16 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// The arguments converted to the method's parameter types: one parameter takes the whole
-    /// value, several take the items of a vector. A ByRef given for a ByRef parameter passes its
-    /// Value and is kept in byrefs, to be filled from the arguments after the call.
+    /// value (the item of an enclosed one), several take the items of a vector, as FindMatch
+    /// scored them. A ByRef given for a ByRef parameter passes its Value, converted to the
+    /// parameter's type, and is kept in byrefs, to be filled from the arguments after the call.
     /// </summary>
     internal static object[] CoerceParameters(sTelsalinInterfaces* sdyalog, MethodBase method, ByRef[] byrefs, LOCALP* Args)
     {
         ParameterInfo[] ps = method.GetParameters();
         Type[] types = GetParameterTypes(ps).Select(t => t.IsByRef ? t.GetElementType() : t).ToArray();
-        Pocket* p = Args == null ? null : Args->p;
-        bool nested = p != null && (p->pData & 0xff0) == 0x610;
+        Pocket* p = Args == null || Args->p == null ? null : Data(Args->p);
+        bool nested = p != null && (p->pData & 0xff0) == 0x610 && (ps.Length != 1 || p->Val[0] == 1);
         object[] args = nested ? PockToTypes(sdyalog, p, types) : new object[ps.Length];
         for (int i = 0; i < ps.Length; i++)
         {
@@ -514,7 +536,8 @@ internal unsafe partial class Module1
             {
                 if (byrefs != null)
                     byrefs[i] = byref;
-                args[i] = byref.Value;
+                args[i] = byref.Value is IConvertible && !types[i].IsInstanceOfType(byref.Value)
+                    ? Convert.ChangeType(byref.Value, types[i]) : byref.Value;
             }
         }
         return args;

@@ -623,7 +623,7 @@ partial class Module1
           }
           pis[i] = mis[i] as PropertyInfo;
         }
-        return SaveObject((object)pis);
+        return SaveObject(MemberList(pis, 2));
       }
     }
     catch (Exception e)

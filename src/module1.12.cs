@@ -400,7 +400,7 @@ unsafe partial class Module1
             // the caller cannot tell the end from the result code alone.
             if (enumerator.MoveNext()) {
                 Object current = enumerator.Current;
-                *(int*) lp = (int)ObjectToPock(sdyalog, current);
+                *(int*) lp = (int)(current == null ? ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, Pocket*>)sdyalog->ObjectRef)(null) : ObjectToPock(sdyalog, current));
             }
         } catch (Exception ex) {
             return ReturnException(sdyalog, ex);

@@ -445,13 +445,22 @@ namespace TelsalinHost
             var list = (tagGCHANDLE**)Alloc(8);
             fixed (char* n = name)
                 kind = ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, char*, int*, tagGCHANDLE**, int, int>)Entry("_IsMember"))(type, obj, n, &syn, list, obj != null ? 8 : 0);
+            return Call(*list, kind == 2 || (syn & 4) != 0 && name == "Item", obj, args);
+        }
+
+        /// <summary>
+        /// Calls the member of the list (a property's as the list of its accessors) that the APL
+        /// argument args fits, as Call does after _IsMember (or _FindNetDefaultProp) gave the list.
+        /// </summary>
+        public Pocket* Call(tagGCHANDLE* members, bool property, tagGCHANDLE* obj, Pocket* args)
+        {
             var call = (tagNET_FROM_APL*)Alloc(sizeof(tagNET_FROM_APL));
-            call->Methods = *list;
+            call->Methods = members;
             call->ema.objHandle = obj;
             call->ema.largs.p = args;
             call->M = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)Entry("_FindMethodMatch"))(Interfaces, call);
             if (call->M >= 0)
-                ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)Entry(kind == 2 || (syn & 4) != 0 && name == "Item" ? "_InvokePropMatch" : "_InvokeMethodMatch"))(Interfaces, call);
+                ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagNET_FROM_APL*, int>)Entry(property ? "_InvokePropMatch" : "_InvokeMethodMatch"))(Interfaces, call);
             Error = call->M < 0 && call->Ec == 0 ? 11 : call->Ec;
             if (Error == 90)
                 LastException = call->h;

@@ -14,6 +14,11 @@ public class Counter
 
 public class Tally : Counter { }
 
+public static class Grid
+{
+    public static int Corner(int[,] m) => m[1, 2];
+}
+
 // Jobs 6 to 13, run from the stand-in through the entry table: construct, call, properties and
 // indexers, fields, operators, enumerators, sorting, dispose.
 public unsafe class ObjectTests
@@ -64,6 +69,46 @@ public unsafe class ObjectTests
         Assert.Equal("123", Show(apl.Call(byRefType, result, "Value", null)));
         Assert.Equal("False", Show(apl.Call(int32, null, "TryParse", Nested((IntPtr)Text("1x"), (IntPtr)Ref(result)))));
         Assert.Equal("0", Show(apl.Call(byRefType, result, "Value", null)));
+
+        tagGCHANDLE* count = apl.New(byRefType, Make(2, new int[0], new[] { (sbyte)41 }));
+        Assert.Equal("42", Show(apl.Call(T("System.Threading.Interlocked"), null, "Increment", Ref(count))));
+        Assert.Equal(42, ((Telsalin.ByRef)Obj(count)).Value);
+    }
+
+    [Fact]
+    public void ObjectAndLongParametersTakeAnyData()
+    {
+        tagGCHANDLE* listType = T("System.Collections.ArrayList"), list = apl.New(listType, null);
+        foreach (IntPtr item in new[] { (IntPtr)Text("six"), (IntPtr)Make(5, new int[0], new[] { 2.5 }), (IntPtr)Make(1, new int[0], new[] { true }), (IntPtr)Nested((IntPtr)Text("ab"), (IntPtr)Int(3)) })
+            apl.Call(listType, list, "Add", (Pocket*)item);
+        apl.Call(listType, list, "Item", Nested((IntPtr)Int(2), (IntPtr)Text("two")));
+        Assert.Equal(new object[] { "six", 2.5, "two", new object[] { "ab", 3 } }, ((System.Collections.ArrayList)Obj(list)).ToArray());
+        Assert.Equal("abc|1.5", Show(apl.Call(T("System.String"), null, "Format", Nested((IntPtr)Text("{0}|{1}"), (IntPtr)Text("abc"), (IntPtr)Make(5, new int[0], new[] { 1.5 })))));
+        Assert.Equal(TimeSpan.FromMinutes(1), Obj(Handle(apl.Call(T("System.TimeSpan"), null, "FromTicks", Int(600000000)))));
+    }
+
+    [Fact]
+    public void SeveralItemsFitOneParameterOnlyAsAWhole()
+    {
+        Assert.True(apl.Call(T("System.Math"), null, "Abs", Make(4, new[] { 2 }, new[] { -3, 4 })) == null);
+        Assert.Equal(11, apl.Error);
+        Assert.True(apl.Call(T("System.String"), null, "IsNullOrEmpty", Nested((IntPtr)Text("ab"), (IntPtr)Text("cd"))) == null);
+        Assert.Equal(11, apl.Error);
+
+        Pocket* matrix = Make(4, new[] { 2, 3 }, new[] { 1, 2, 3, 4, 5, 6 });
+        Assert.Equal("6", Show(apl.Call(T("Grid"), null, "Corner", Make(6, new int[0], new[] { (IntPtr)matrix }))));
+        Pocket* names = Nested((IntPtr)Text("a"), (IntPtr)Text("b"), (IntPtr)Text("c"));
+        Assert.Equal(Path.Combine("a", "b", "c"), Show(apl.Call(T("System.IO.Path"), null, "Combine", Make(6, new int[0], new[] { (IntPtr)names }))));
+    }
+
+    [Fact]
+    public void AnAplFunctionIsTheDelegateParameter()
+    {
+        var seen = new List<int>();
+        apl.Functions["Big"] = (arg, inst) => { seen.Add((int)Read((Pocket*)arg).Items[0]); return (IntPtr)Make(1, new int[0], new[] { seen[seen.Count - 1] > 6 }); };
+        tagGCHANDLE* list = NewList(out tagGCHANDLE* listType);
+        Assert.Equal(new List<int> { 7 }, Obj(Handle(apl.Call(listType, list, "FindAll", Function("Big")))));
+        Assert.Equal(new[] { 5, 7 }, seen);
     }
 
     /// <summary>A List of 5 and 7.</summary>
@@ -77,22 +122,30 @@ public unsafe class ObjectTests
     }
 
     [Fact]
-    public void IndexersAndTheDefaultPropertyOfAnArray()
+    public void IndexersAndTheDefaultPropertyOfAListAndAnArray()
     {
         tagGCHANDLE* list = NewList(out tagGCHANDLE* listType);
         Assert.Equal("7", Show(apl.Call(listType, list, "Item", Int(1))));
         apl.Call(listType, list, "Item", Nested((IntPtr)Int(0), (IntPtr)Int(9)));
         Assert.Equal(new List<int> { 9, 7 }, Obj(list));
 
+        // The default property as the interpreter reaches it: _FindNetDefaultProp's list (of an
+        // indexer object for an array), matched and invoked, each time anew.
+        var indexer = (tagGCHANDLE**)Alloc(8);
+        var syn = (uint*)Alloc(4);
+        var find = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, tagGCHANDLE**, uint*, tagGCHANDLE*>)apl.Entry("_FindNetDefaultProp");
+        Pocket* Default(tagGCHANDLE* obj, tagGCHANDLE* type, Pocket* args)
+        {
+            tagGCHANDLE* items = find(apl.Interfaces, obj, type, indexer, syn);
+            return apl.Call(items, true, *indexer != null ? *indexer : obj, args);
+        }
+        Default(list, listType, Nested((IntPtr)Int(1), (IntPtr)Int(8)));
+        Assert.Equal((4u, "8"), (*syn, Show(Default(list, listType, Int(1)))));
+
         Pocket* array = apl.Call(T("System.Array"), null, "CreateInstance", Nested((IntPtr)Ref(T("System.Int32")), (IntPtr)Int(3)));
         Assert.Equal(5u, Read(array).Type);
-        var indexer = (tagGCHANDLE**)Alloc(8);
-        uint syn;
-        ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, tagGCHANDLE**, uint*, tagGCHANDLE*>)apl.Entry("_FindNetDefaultProp"))(
-            apl.Interfaces, Handle(array), T("System.Int32[]"), indexer, &syn);
-        tagGCHANDLE* ixType = T("ArrayIndexer1`1[[System.Int32, mscorlib]]");
-        apl.Call(ixType, *indexer, "Item", Nested((IntPtr)Int(2), (IntPtr)Int(42)));
-        Assert.Equal("42", Show(apl.Call(ixType, *indexer, "Item", Int(2))));
+        Default(Handle(array), T("System.Int32[]"), Nested((IntPtr)Int(2), (IntPtr)Int(42)));
+        Assert.Equal("42", Show(Default(Handle(array), T("System.Int32[]"), Int(2))));
         Assert.Equal(new[] { 0, 0, 42 }, Obj(Handle(array)));
     }
 
@@ -153,6 +206,11 @@ public unsafe class ObjectTests
         tagGCHANDLE* all = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, int*, tagGCHANDLE*>)apl.Entry("_EnumeratorGetAll"))(apl.Interfaces, create(list), &err);
         Assert.Equal("5 7", Show(apl.Data(all)));
         Assert.True(create(T("System.Int32")) == null);
+
+        e = create(Module1.SaveObject(new System.Collections.ArrayList { 5, null, 7 }));
+        for (items.Clear(), lp->p = null; next(apl.Interfaces, e, lp) == 0 && lp->p != null; lp->p = null)
+            items.Add(lp->p->pData == 0xA005 ? Obj(Handle(lp->p))?.ToString() : Show(lp->p));
+        Assert.Equal(new[] { "5", null, "7" }, items);
     }
 
     [Fact]
