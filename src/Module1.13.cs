@@ -226,7 +226,8 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Handles the event iname of o with the APL function fname of the space, for the instance
-    /// idx; the handler is kept in d under the event's name, for _RemoveAllEvents. 0 when done.
+    /// idx, in place of the handler d held for it; the handler is kept in d under the event's
+    /// name, for _RemoveAllEvents. 0 when done.
     /// </summary>
     static int AddEventHandler(sTelsalinInterfaces* sdyalog, Type t, object o, int idx, Hashtable d, WEAK_REFERENCE space, WEAK_REFERENCE classdef, string iname, string fname)
     {
@@ -234,6 +235,8 @@ internal unsafe partial class Module1
         {
             EventInfo ei = t.GetEvent(iname, BindingFlags.Public | BindingFlags.Instance);
             Delegate handler = AplDelegate(sdyalog, ei.EventHandlerType, (IntPtr)space.value, classdef.value, idx, fname, o, d);
+            if (d[iname] is Delegate old) // the handler set before is replaced
+                ei.RemoveEventHandler(o, old);
             ei.AddEventHandler(o, handler);
             d[iname] = handler;
             return 0;

@@ -246,6 +246,8 @@ public class ToTelsalin
             var request = (ThreadMap*)Module1.ProcessAlloc((uint)sizeof(ThreadMap));
             *(int*)((byte*)request + 224) = (int)Module1.SaveObject(argc == 0 ? null : args);
             *(int*)((byte*)request + 272) = (int)Module1.SaveObject(fn);
+            *(int*)((byte*)request + 228) = inst;
+            *(int*)((byte*)request + 232) = (int)space;
             object value = null;
             try
             {

@@ -208,7 +208,8 @@ namespace TelsalinHost
         }
 
         // A request from another thread: the function's name and argument come as handles at
-        // +272 and +224; the reply is the same map, done (+8) and signalled at +172.
+        // +272 and +224, its instance and space at +228 and +232; the reply is the same map, done
+        // (+8) and signalled at +172.
         ThreadMap* AddRequest(int state, ThreadMap* request, int flags)
         {
             byte* r = (byte*)request;
@@ -243,22 +244,16 @@ namespace TelsalinHost
                     next = requests.Dequeue();
                 }
                 byte* r = (byte*)next;
-                try
+                string name = Read(Data((tagGCHANDLE*)*(int*)(r + 272))).ToString();
+                var arg = *(int*)(r + 224) == 0 ? null : Data((tagGCHANDLE*)*(int*)(r + 224));
+                Pocket* result;
+                fixed (char* n = name)
+                    result = Run((void*)*(int*)(r + 232), n, *(int*)(r + 228), arg, (int*)(r + 256));
+                *(int*)(r + 260) = result != null ? 1 : 0;
+                if (result != null)
                 {
-                    string name = Read(Data((tagGCHANDLE*)*(int*)(r + 272))).ToString();
-                    var arg = *(int*)(r + 224) == 0 ? null : Data((tagGCHANDLE*)*(int*)(r + 224));
-                    var result = (Pocket*)Functions[name]((IntPtr)arg, 0);
-                    *(int*)(r + 256) = 0;
-                    *(int*)(r + 260) = result != null ? 1 : 0;
-                    if (result != null)
-                    {
-                        *(int*)(r + 276) = (int)((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, Pocket*, tagGCHANDLE*>)Entry("PockToObject"))(Interfaces, result);
-                        *(int*)(r + 280) = 1;
-                    }
-                }
-                catch (AplError e)
-                {
-                    *(int*)(r + 256) = e.Code;
+                    *(int*)(r + 276) = (int)((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, Pocket*, tagGCHANDLE*>)Entry("PockToObject"))(Interfaces, result);
+                    *(int*)(r + 280) = 1;
                 }
                 *(int*)(r + 8) = (int)SyncState.ts_done;
                 SetEvent((void*)*(int*)(r + 172));

@@ -48,15 +48,33 @@ public unsafe class CallbackTests
         apl.Functions["OnChanged"] = (arg, inst) => { calls.Add(inst); return IntPtr.Zero; };
         tagGCHANDLE* type = T("Sample"), sample = apl.New(type, null), events = apl.New(T("System.Collections.Hashtable"), null);
         var set = (delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, int, tagGCHANDLE*, WEAK_REFERENCE, WEAK_REFERENCE, byte*, byte*, int>)apl.Entry("_SetEventHandlerWeak");
-        fixed (byte* name = Encoding.UTF8.GetBytes("Changed\0"))
-        fixed (byte* fn = Encoding.UTF8.GetBytes("OnChanged\0"))
-            Assert.Equal(0, set(apl.Interfaces, type, sample, 7, events, default, default, name, fn));
+        int Set(int inst, string fn)
+        {
+            fixed (byte* name = Encoding.UTF8.GetBytes("Changed\0"))
+            fixed (byte* f = Encoding.UTF8.GetBytes(fn + "\0"))
+                return set(apl.Interfaces, type, sample, inst, events, default, default, name, f);
+        }
+        Assert.Equal(0, Set(7, "OnChanged"));
         ((Sample)Obj(sample)).Over();
         Assert.Equal(new[] { 7 }, calls);
 
+        // Raised on another thread: run on the interpreter's thread, in the handler's instance.
+        Assert.Equal(0, Set(12, "OnChanged"));
+        var raiser = new Thread(((Sample)Obj(sample)).Over) { IsBackground = true };
+        raiser.Start();
+        Assert.Equal(1, apl.Serve(1));
+        Assert.True(raiser.Join(5000));
+        Assert.Equal(new[] { 7, 12 }, calls);
+
+        // Set again: the new handler replaces the old one.
+        apl.Functions["OnSecond"] = (arg, inst) => { calls.Add(-inst); return IntPtr.Zero; };
+        Assert.Equal(0, Set(3, "OnSecond"));
+        ((Sample)Obj(sample)).Over();
+        Assert.Equal(new[] { 7, 12, -3 }, calls);
+
         ((delegate* unmanaged[Cdecl]<tagGCHANDLE*, tagGCHANDLE*, void>)apl.Entry("_RemoveAllEvents"))(sample, events);
         ((Sample)Obj(sample)).Over();
-        Assert.Single(calls);
+        Assert.Equal(3, calls.Count);
     }
 
     [Fact]
@@ -94,15 +112,16 @@ public unsafe class CallbackTests
         caller.Join();
         Assert.Equal(42, result);
 
-        foreach (var (status, type) in new[] { (-5, typeof(Telsalin.Markup.MarkupException)), (-4, typeof(Telsalin.Data.DataException)), (-3, typeof(Telsalin.Data.DataException)), (1, typeof(Telsalin.Data.DataException)) })
+        // An APL function that fails with a status, and one that does not exist (VALUE ERROR).
+        foreach (var (status, type) in new[] { (-5, typeof(Telsalin.Markup.MarkupException)), (-4, typeof(Telsalin.Data.DataException)), (-3, typeof(Telsalin.Data.DataException)), (1, typeof(Telsalin.Data.DataException)), (0, typeof(Telsalin.Data.DataException)) })
         {
             apl.Functions["Status"] = (arg, inst) => throw new AplError(status);
-            var call = (Func<int>)Obj(apl.New(T("System.Func`1[System.Int32]"), Function("Status")));
+            var call = (Func<int>)Obj(apl.New(T("System.Func`1[System.Int32]"), Function(status != 0 ? "Status" : "Nowhere")));
             Exception thrown = null;
-            var t = new Thread(() => { try { call(); } catch (Exception e) { thrown = e; } });
+            var t = new Thread(() => { try { call(); } catch (Exception e) { thrown = e; } }) { IsBackground = true };
             t.Start();
             apl.Serve(1);
-            t.Join();
+            Assert.True(t.Join(5000));
             Assert.IsType(type, thrown);
         }
     }
