@@ -197,10 +197,13 @@ public class ToTelsalin
         return lastInstance;
     }
 
-    /// <summary>Releases the APL instance idx unless it is disposed already; 1 when it was released.</summary>
+    /// <summary>
+    /// Releases the APL instance idx unless it is disposed already, or the process is ending (its
+    /// finalizers do not call the interpreter); 1 when it was released.
+    /// </summary>
     public unsafe int InstanceDispose(int idx, int mode, int disposed)
     {
-        if (disposed != 0)
+        if (disposed != 0 || Environment.HasShutdownStarted)
             return 0;
         Interlocked.Increment(ref DisposeCount);
         return ((delegate* unmanaged[Cdecl]<void*, int, int>)sdyalog->FreeInstance)((void*)space, idx);

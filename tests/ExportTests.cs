@@ -20,9 +20,10 @@ public unsafe class ExportTests
 
     static Pocket* Int(int i) => Make(4, new int[0], new[] { i });
 
-    tagGCHANDLE* NewWorkspace(string name, string path, int ptrs, params string[] versionInfo)
+    tagGCHANDLE* NewWorkspace(string name, string path, int ptrs, int isolation, params string[] versionInfo)
     {
         var info = (tagDYALOGWORKSPACEINFO*)Alloc(sizeof(tagDYALOGWORKSPACEINFO));
+        info->isolation = isolation;
         info->verInfo = Make(6, new[] { versionInfo.Length / 2, 2 }, Array.ConvertAll(versionInfo, v => (IntPtr)Text(v)));
         info->file = Alloc(2700);
         info->name = (char*)Marshal(name);
@@ -64,7 +65,7 @@ public unsafe class ExportTests
         apl.Functions["Size"] = (arg, inst) => (IntPtr)Int(42);
         apl.Variables[(0, "Count")] = (IntPtr)Int(5);
 
-        tagGCHANDLE* ws = NewWorkspace("Greetings", dll, 0, "AssemblyVersion", "1.2.3.4", "AssemblyTitle", "Greetings");
+        tagGCHANDLE* ws = NewWorkspace("Greetings", dll, 0, 0, "AssemblyVersion", "1.2.3.4", "AssemblyTitle", "Greetings");
         LOCALP* cls = Slots((IntPtr)Function("Greeter"));
         tagGCHANDLE* ns = NewClass(ws, "Greeter", "", cls);
         Emit(ws, ns, "Make", ":Access Public", ":Implements Constructor", ":Signature ctor String who");
@@ -89,7 +90,12 @@ public unsafe class ExportTests
         Assert.Equal(42, g.Size);
         g.Mood = "happy";
         Assert.Equal("happy", g.Mood);
-        Assert.NotNull(greeter.GetEvent("Greeted"));
+        // The APL instance raises the event as it calls a method of its object: the .NET handler runs.
+        object[] raised = null;
+        greeter.GetEvent("Greeted").AddEventHandler(g, (EventHandler)((sender, e) => raised = new[] { sender, e }));
+        tagGCHANDLE* args = apl.New(apl.TypeOf(cache, "System.EventArgs"), null);
+        apl.Call(Module1.SaveObject(greeter), (tagGCHANDLE*)apl.Instances[1], "raise_Greeted", Nested((IntPtr)Text("me"), (IntPtr)Ref(args)));
+        Assert.Equal(new[] { "me", Module1.GetSavedObject(args) }, raised);
         Assert.True(Telsalin.Diagnostics.CreateCount > created); // the counts are the process's
         Assert.Single(apl.Instances);
         ((IDisposable)g).Dispose();
@@ -99,12 +105,72 @@ public unsafe class ExportTests
     }
 
     [Fact]
+    public void AnUnknownTypeInASignatureFailsTheExport()
+    {
+        string dll = Path.Combine(Path.GetTempPath(), "telsalin-bad-" + Guid.NewGuid().ToString("N") + ".dll");
+        tagGCHANDLE* ws = NewWorkspace("Bad", dll, 0, 0);
+        LOCALP* cls = Slots((IntPtr)Function("Widgets"));
+        tagGCHANDLE* ns = NewClass(ws, "Widgets", "", cls);
+        Emit(ws, ns, "Make", ":Access Public", ":Signature Frobnitz.Widget←Make Int32 n");
+        Assert.True(Finish(ws, ns, cls, "") == null);
+        Assert.Contains("Make: unknown type Frobnitz.Widget", apl.Session.ToString());
+        Assert.False(File.Exists(dll));
+    }
+
+    [Fact]
+    public void AWorkspaceOfIsolation3IsExported()
+    {
+        tagGCHANDLE* ws = NewWorkspace("Isolated", null, 7, 3);
+        Assert.True(ws != null, apl.Session.ToString());
+        LOCALP* cls = Slots((IntPtr)Function("Alone"));
+        var built = (Assembly)Module1.GetSavedObject(Finish(ws, NewClass(ws, "Alone", "", cls), cls, ""));
+        Assert.Equal(3, built.GetCustomAttribute<TelsalinNet.TelsalinIsolationAttribute>().Isolation);
+    }
+
+    /// <summary>A program's Main: objects of a class exported in the session, never disposed.</summary>
+    public static void LeaveObjectsUndisposed()
+    {
+        var t = new ExportTests();
+        tagGCHANDLE* ws = t.NewWorkspace("Left", null, 7, 0);
+        LOCALP* cls = Slots((IntPtr)Function("Left"));
+        var built = (Assembly)Module1.GetSavedObject(t.Finish(ws, t.NewClass(ws, "Left", "", cls), cls, ""));
+        tagGCHANDLE* left = Module1.SaveObject(built.GetType("Left"));
+        for (int i = 0; i < 30; i++)
+            t.apl.New(left, null);
+    }
+
+    [Fact]
+    public void AProgramThatDisposesNothingEndsWell()
+    {
+        string dir = Path.GetDirectoryName(typeof(ExportTests).Assembly.Location), exe = "leave-" + Guid.NewGuid().ToString("N") + ".exe";
+        var asm = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(Path.GetFileNameWithoutExtension(exe)), System.Reflection.Emit.AssemblyBuilderAccess.Save, dir);
+        var program = asm.DefineDynamicModule(asm.GetName().Name, exe).DefineType("Program");
+        var main = program.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+        main.GetILGenerator().Emit(System.Reflection.Emit.OpCodes.Call, typeof(ExportTests).GetMethod(nameof(LeaveObjectsUndisposed)));
+        main.GetILGenerator().Emit(System.Reflection.Emit.OpCodes.Ret);
+        program.CreateType();
+        asm.SetEntryPoint(main);
+        asm.Save(exe);
+        try
+        {
+            var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", Path.Combine(dir, exe)) { UseShellExecute = false, RedirectStandardError = true });
+            string errors = run.StandardError.ReadToEnd();
+            run.WaitForExit();
+            Assert.True(run.ExitCode == 0, errors);
+        }
+        finally
+        {
+            File.Delete(Path.Combine(dir, exe));
+        }
+    }
+
+    [Fact]
     public void AnInSessionClassOverridesAndImplementsDotNetMembers()
     {
         apl.Functions["Shout"] = (arg, inst) => (IntPtr)Text("SHOUT " + inst);
         apl.Functions["Compare"] = (arg, inst) => (IntPtr)Int(-1);
         apl.Functions["Start"] = (arg, inst) => IntPtr.Zero;
-        tagGCHANDLE* ws = NewWorkspace("Session", null, 7, "AssemblyVersion", "1.0");
+        tagGCHANDLE* ws = NewWorkspace("Session", null, 7, 0, "AssemblyVersion", "1.0");
         LOCALP* cls = Slots((IntPtr)Function("Shouter"));
         tagGCHANDLE* ns = NewClass(ws, "Shouter", "Object", cls, "System.IComparable");
         string[] shout = { ":Access Public Override", ":Signature String←ToString" };

@@ -40,8 +40,8 @@ internal partial class TelsalinWorkspace
 
     /// <summary>
     /// Adds the version attributes and resource and the saved workspace (wsid), saves the DLL
-    /// when the workspace is exported to a file, and returns the assembly's handle (null after an
-    /// error).
+    /// when the workspace is exported to a file, and returns the assembly's handle; after an
+    /// error in a declaration, null and no DLL.
     /// </summary>
     public unsafe tagGCHANDLE* FinalizeWorkspace(char* name, char* resource, char* wsid)
     {
@@ -49,7 +49,7 @@ internal partial class TelsalinWorkspace
             AddVersionAttributes();
         if (wsid != null && *wsid != 0)
             AddWorkspaceResource(wsid);
-        if (_save != 0)
+        if (_save != 0 && _had_error == 0)
             _AssemblyBuilder.Save(Path.GetFileName(_File));
         return _had_error != 0 ? null : Module1.SaveObject(_AssemblyBuilder);
     }
@@ -137,7 +137,7 @@ unsafe internal partial class TelsalinNamespace
         if (t == null && report != 0)
         {
             Module1.OutputStatusString(sdyalog, 0, desc + ": unknown type " + name, 2);
-            _had_error = 1;
+            _had_error = _Workspace._had_error = 1;
         }
         return t ?? tDefault;
     }
@@ -357,6 +357,26 @@ unsafe internal partial class TelsalinNamespace
             else
                 eb.SetRemoveOnMethod(mb);
         }
+        // raise_: what the APL class calls to raise the event; it calls the handlers, if any.
+        MethodInfo invoke = type.GetMethod("Invoke");
+        Type[] args = invoke.GetParameters().Select(p => p.ParameterType).ToArray();
+        MethodBuilder raise = _TypeBuilder.DefineMethod("raise_" + name, MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig, invoke.ReturnType, args);
+        ILGenerator RL = raise.GetILGenerator();
+        Label none = RL.DefineLabel();
+        RL.Emit(OpCodes.Ldarg_0);
+        RL.Emit(OpCodes.Ldfld, handlers);
+        RL.Emit(OpCodes.Brfalse, none);
+        RL.Emit(OpCodes.Ldarg_0);
+        RL.Emit(OpCodes.Ldfld, handlers);
+        for (short i = 1; i <= args.Length; i++)
+            RL.Emit(OpCodes.Ldarg, i);
+        RL.Emit(OpCodes.Callvirt, invoke);
+        RL.Emit(OpCodes.Ret);
+        RL.MarkLabel(none);
+        if (invoke.ReturnType != typeof(void))
+            RL.Emit(OpCodes.Ldloc, RL.DeclareLocal(invoke.ReturnType));
+        RL.Emit(OpCodes.Ret);
+        eb.SetRaiseMethod(raise);
         _EventTypes.Add(type);
     }
 

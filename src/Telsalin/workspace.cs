@@ -275,7 +275,7 @@ internal partial class TelsalinWorkspace
 	    LocalLoaderIL.Emit(OpCodes.Callvirt,typeof(Assembly).GetProperty("CodeBase").GetGetMethod()); // PathUrl
 	    LocalLoaderIL.Emit(OpCodes.Ldc_I4_8);
 	    LocalLoaderIL.Emit(OpCodes.Call,typeof(String).GetMethod("Substring",SubstringParams));
-	    LocalLoaderIL.Emit(OpCodes.Call,typeof(System.IO.Path).GetMethod("GetDirectoryName")); // PathDir
+	    LocalLoaderIL.Emit(OpCodes.Call,typeof(System.IO.Path).GetMethod("GetDirectoryName",AssemblyLoadParams)); // PathDir
 	    LocalLoaderIL.Emit(OpCodes.Dup); // PathDir PathDir
 	    LocalLoaderIL.Emit(OpCodes.Ldstr,"dyalognet.dll"); // PathDir PathDir dyalognet.dll
 	    LocalLoaderIL.Emit(OpCodes.Call,typeof(System.IO.Path).GetMethod("Combine",CopyParams)); // PathDir FileTelsalinNet
