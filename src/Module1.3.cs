@@ -483,9 +483,11 @@ partial class Module1
       string w;
       if (null != (w=items[i]))
       {
-        // Each non-null line is assumed to begin with the six-character "   at " prefix.
-        items[i] = w.Remove(0, 6); // 6 characters for: "   at "
-        if (items[i].StartsWith(callCode))
+        // Each non-null line begins with "   at " (Mono: "  at "); Mono also writes a space
+        // before a frame's parameters.
+        items[i] = w.Substring(w.IndexOf("at ") + 3);
+        string frame = items[i].Replace(" (", "(");
+        if (frame.StartsWith(callCode))
         {
           // A call into the function ToTelsalin.Call:
           // blank out six lines previous.
@@ -497,11 +499,11 @@ partial class Module1
           }
           System.Array.Clear(items, i - six, six);
         }
-        else if (items[i].StartsWith(loadCode))
+        else if (frame.StartsWith(loadCode))
         {
           System.Array.Clear(items, i - 4, 5);
         }
-        else if (items[i].StartsWith(syncCode))
+        else if (frame.StartsWith(syncCode))
         {
           // A call into from thread sync
           System.Array.Clear(items, i - 6, 7);

@@ -294,12 +294,24 @@ internal unsafe class MetadataReader
 
     /// <summary>
     /// Hands the interpreter each public type of the assembly and each of its public members (a
-    /// type's own entry has no member and kind 0); returns how many entries it handed.
+    /// type's own entry has no member and kind 0); returns how many entries it handed. A dynamic
+    /// assembly (the entry thunks, a class exported in the session) has none to hand.
     /// </summary>
     public int ReadAssembly(Assembly a)
     {
         int count = 0;
-        foreach (Type t in a.GetExportedTypes())
+        if (a.IsDynamic)
+            return count;
+        Type[] types;
+        try
+        {
+            types = a.GetExportedTypes();
+        }
+        catch (ReflectionTypeLoadException e) // the types whose dependencies are missing are left out
+        {
+            types = Array.FindAll(e.Types, t => t != null);
+        }
+        foreach (Type t in types)
         {
             Entry(t.FullName, null, 0);
             count++;

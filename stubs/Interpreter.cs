@@ -406,9 +406,17 @@ namespace TelsalinHost
         /// <summary>The error number of the last Call or New, 0 when it worked.</summary>
         public int Error;
 
-        /// <summary>The interpreter's part of ⎕USING: a cache of those assemblies.</summary>
+        /// <summary>
+        /// The interpreter's part of ⎕USING: a cache of those assemblies, each name resolved first
+        /// (a framework assembly's short name to its path).
+        /// </summary>
         public tagGCHANDLE* Using(string names)
         {
+            string[] each = names.Split(',');
+            for (int i = 0; i < each.Length; i++)
+                fixed (char* n = each[i])
+                    each[i] = Read(Data(((delegate* unmanaged[Cdecl]<char*, tagGCHANDLE*>)Entry("ResolveAssemblyAlias"))(n))).ToString();
+            names = string.Join(",", each);
             fixed (char* n = names)
                 return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, tagGCHANDLE*, tagGCHANDLE*, char*, tagGCHANDLE*>)Entry("_LoadAssemblies"))(Interfaces, null, null, n);
         }

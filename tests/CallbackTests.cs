@@ -42,6 +42,17 @@ public unsafe class CallbackTests
     }
 
     [Fact]
+    public void TheStackOfAnAplFunctionRunByADelegate()
+    {
+        string[] stack = null;
+        apl.Functions["Where"] = (arg, inst) => { stack = (string[])Obj(((delegate* unmanaged[Cdecl]<tagGCHANDLE*>)apl.Entry("GenerateStack"))()); return IntPtr.Zero; };
+        ((Action)Obj(apl.New(T("System.Action"), Function("Where"))))();
+        Assert.StartsWith("ToTelsalin.Call", stack[0]);
+        Assert.StartsWith("CallbackTests.TheStackOfAnAplFunctionRunByADelegate", stack[2]);
+        Assert.DoesNotContain(stack, line => line.Contains("GenerateStack"));
+    }
+
+    [Fact]
     public void EventsReachTheirHandlerUntilRemoved()
     {
         var calls = new List<int>();

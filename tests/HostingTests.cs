@@ -92,5 +92,10 @@ public unsafe class HostingTests
         Assert.Contains(("Sample", null, 0), apl.Metadata);
         fixed (char* name = "No.Such.Type")
             Assert.Equal(0, install(apl.Interfaces, name));
+
+        apl.Metadata.Clear();
+        count = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int>)apl.Entry("_ListAllMetaData"))(apl.Interfaces);
+        Assert.Equal(apl.Metadata.Count, count);
+        Assert.Contains(("System.String", null, 0), apl.Metadata);
     }
 }

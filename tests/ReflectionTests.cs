@@ -64,12 +64,9 @@ public unsafe class ReflectionTests
         Assert.Contains("Assembly load failed:", apl.Session.ToString());
         Assert.Contains("NoSuchAssembly.dll", apl.Session.ToString());
 
-        fixed (char* n = "System.Xml")
-        {
-            var alias = (string)Obj(((delegate* unmanaged[Cdecl]<char*, tagGCHANDLE*>)apl.Entry("ResolveAssemblyAlias"))(n));
-            Assert.EndsWith("System.Xml.dll", alias);
-            Assert.NotNull(((AssemblyCache)Obj(Load(alias))).GetType("System.Xml.XmlDocument"));
-        }
+        // ⎕USING of a framework assembly that nothing loaded yet: the interpreter resolves its name.
+        Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == "System.Runtime.Caching");
+        Assert.True(apl.TypeOf(apl.Using("System.Runtime.Caching.dll,mscorlib.dll"), "System.Runtime.Caching.MemoryCache") != null, apl.Session.ToString());
     }
 
     [Fact]
