@@ -454,12 +454,12 @@ internal unsafe partial class Module1
             case 14: cost = MatchDecimal(p, t, tcode); break;
             default: return 0;
         }
-        // Where the matchers give 0: any data fits an object (below every real match), and
-        // integers fit Int64 and UInt64 (booleans as they fit the other integer types).
+        // Where the matchers give 0: any data fits an object, and integers (booleans too) fit
+        // Int64 and UInt64, each below the matchers' scores, so that what they choose stands.
         if (cost == 0 && t == typeof(object))
             return 1;
         if (cost == 0 && type >= 1 && type <= 4 && (tcode == TypeCode.Int64 || tcode == TypeCode.UInt64))
-            return type == 1 ? 50 : 100;
+            return 40;
         return cost;
     }
 
