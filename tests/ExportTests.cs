@@ -127,16 +127,19 @@ public unsafe class ExportTests
         Assert.Equal(3, built.GetCustomAttribute<TelsalinNet.TelsalinIsolationAttribute>().Isolation);
     }
 
-    /// <summary>A program's Main: objects of a class exported in the session, never disposed.</summary>
-    public static void LeaveObjectsUndisposed()
+    public static class Undisposed
     {
-        var t = new ExportTests();
-        tagGCHANDLE* ws = t.NewWorkspace("Left", null, 7, 0);
-        LOCALP* cls = Slots((IntPtr)Function("Left"));
-        var built = (Assembly)Module1.GetSavedObject(t.Finish(ws, t.NewClass(ws, "Left", "", cls), cls, ""));
-        tagGCHANDLE* left = Module1.SaveObject(built.GetType("Left"));
-        for (int i = 0; i < 30; i++)
-            t.apl.New(left, null);
+        /// <summary>A program's Main: objects of a class exported in the session, never disposed.</summary>
+        public static void Main()
+        {
+            var t = new ExportTests();
+            tagGCHANDLE* ws = t.NewWorkspace("Left", null, 7, 0);
+            LOCALP* cls = Slots((IntPtr)Function("Left"));
+            var built = (Assembly)Module1.GetSavedObject(t.Finish(ws, t.NewClass(ws, "Left", "", cls), cls, ""));
+            tagGCHANDLE* left = Module1.SaveObject(built.GetType("Left"));
+            for (int i = 0; i < 30; i++)
+                t.apl.New(left, null);
+        }
     }
 
     [Fact]
@@ -146,7 +149,7 @@ public unsafe class ExportTests
         var asm = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(Path.GetFileNameWithoutExtension(exe)), System.Reflection.Emit.AssemblyBuilderAccess.Save, dir);
         var program = asm.DefineDynamicModule(asm.GetName().Name, exe).DefineType("Program");
         var main = program.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
-        main.GetILGenerator().Emit(System.Reflection.Emit.OpCodes.Call, typeof(ExportTests).GetMethod(nameof(LeaveObjectsUndisposed)));
+        main.GetILGenerator().Emit(System.Reflection.Emit.OpCodes.Call, typeof(Undisposed).GetMethod(nameof(Undisposed.Main)));
         main.GetILGenerator().Emit(System.Reflection.Emit.OpCodes.Ret);
         program.CreateType();
         asm.SetEntryPoint(main);
