@@ -566,7 +566,7 @@ internal partial class Module1
     internal static char[]
     __ReadUnicodeFile(string file, int bytes_to_read)
         {
-            System.IO.Stream stream;
+            System.IO.Stream stream = null;
             byte[] buffer = null;
             	char[] ret_value = null;
             // Starts zeroed, so a file shorter than two bytes matches no mark and yields null.
@@ -626,14 +626,15 @@ internal partial class Module1
                         ret_value = new char[chars];
                         uni_enc.GetChars(buffer, 0, bytes_to_read, ret_value, 0);
                     }
-
-                    // Close is skipped when an exception is thrown after Open, because the catch
-                    // does not close the stream.
-                    stream.Close();
                }
             }
             catch (System.Exception)
             {
+            }
+            finally
+            {
+                if (stream != null)
+                    stream.Close();
             }
 
             return ret_value;

@@ -117,8 +117,8 @@ unsafe partial class Module1
 			}
 		}
 		// Accepts a pocket whose low four bits of b equal 3, or whose low 16 bits of b equal 20805
-		// exactly.
-		if ((p->b & 15) != 3 && (ushort)p->b != 20805)
+		// exactly; a value below 512 is no pocket.
+		if ((uint)p < 512 || (p->b & 15) != 3 && (ushort)p->b != 20805)
 		{
 			retval = null;
 		}
@@ -218,10 +218,14 @@ unsafe partial class Module1
 			catch (Exception e)
 			{
 				e = GetInnerException(e);
-				// Without a thread map the exception is dropped and null is returned.
+				// Without a thread map the exception is shown in the session and null is returned.
 				if (map != null)
 				{
 					SetRequestException(map, e);
+				}
+				else
+				{
+					_DisplayException(sdyalog, e, 0);
 				}
 			}
 		}

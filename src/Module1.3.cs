@@ -763,21 +763,23 @@ partial class Module1
     Type t2 = (Type)GetSavedType(null, iType);
     n = new string(name, 0, (int)n_len);
 
-    // Can we extract a signature?
-    mMethod = (MethodInfo)t2.GetMethod(
+    // Can we extract a signature? Each overload of the name is matched in turn.
+    MemberInfo[] overloads = t2.GetMember(
       n,
+      MemberTypes.Method,
       BindingFlags.Instance|BindingFlags.Public|BindingFlags.FlattenHierarchy);
     cMethod = null;
-    if (null != (object)mMethod)
+    for (int k = 0; k < overloads.Length && (0 == k || null != (object)cMethod); ++k)
     {
+      mMethod = (MethodInfo)overloads[k];
       pars = mMethod.GetParameters();
       args = new Type[pars.Length];
       for (i=0; i < args.Length; ++i)
       {
         args[i] = pars[i].ParameterType;
       }
-      // The class must declare a public method with the same name and parameter types as the
-      // interface's method. Return type is not compared.
+      // The class must declare a public method with the same name and parameter types as each of
+      // the interface's methods. Return type is not compared.
       cMethod = t1.GetMethod(n, args);
     }
     return null != (object)cMethod ? 1u : 0u;

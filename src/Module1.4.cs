@@ -172,7 +172,7 @@ internal partial class Module1
       internal unsafe static UInt32 IsAllocated(tagGCHANDLE *i)
       {
         UInt32 b;
-        b=1;
+        b=0;
         if (IsLiveHandle(i))
           try
           {

@@ -316,10 +316,6 @@ internal unsafe partial class Module1 {
             object o=GetSavedObject(handle);
             object [] args=(object[])GetSavedObject(iargs);
             *irslt = (tagGCHANDLE *)SaveObject(m.Invoke(o,args));
-            // The method and argument handles are freed only after a successful call; on an
-            // exception they are left alive.
-            DestroyHandle(imethod);
-            DestroyHandle(iargs);
         } catch (Exception ex) {
             Exception innerException = GetInnerException(ex);
             if (Utils.IsThreadAbortException(innerException)) {
@@ -329,6 +325,10 @@ internal unsafe partial class Module1 {
             // the same way.
             result = ReturnException(sdyalog,ex);
             return result;
+        } finally {
+            // The method and argument handles are freed after the call, whether or not it threw.
+            DestroyHandle(imethod);
+            DestroyHandle(iargs);
         }
         return 0;
     }
@@ -494,12 +494,12 @@ internal unsafe partial class Module1 {
         olen=old.Length;
         int[] olens = new int[rank];
         int[] oind = new int[rank];
-        // The index walks from 0 in every dimension, not from the lower bounds, so arrays with
-        // non-zero lower bounds would be indexed off their range.
+        // The index walks from the lower bound to the upper bound in every dimension; olens holds
+        // the end of each.
         for (i = 0; i < rank; i++)
-            olens[i] = 1 - old.GetLowerBound(i) + old.GetUpperBound(i);
+            olens[i] = 1 + old.GetUpperBound(i);
         for (i = 0; i < rank; i++)
-            oind[i] = 0;
+            oind[i] = old.GetLowerBound(i);
         object val;
         for (n=0,last=olen-1;n<olen;n++) {
             val=old.GetValue(oind);
@@ -518,7 +518,7 @@ internal unsafe partial class Module1 {
                     for(k=j-1;j>=0;j--,k--){
                         if (oind[j]>=olens[j]){
                             ++oind[k];
-                            oind[j]=0;
+                            oind[j]=old.GetLowerBound(j);
                         }
                     }
                 }

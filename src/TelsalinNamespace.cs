@@ -334,7 +334,7 @@ unsafe internal partial class TelsalinNamespace {
     if(null != bcon)
     {
       IL.Emit(OpCodes.Ldarg_0);
-      IL.Emit(OpCodes.Callvirt,bcon);
+      IL.Emit(OpCodes.Call,bcon);
     }
 
     // Returns 1 only when the base type has a parameterless instance constructor and a call to it
@@ -702,7 +702,10 @@ unsafe internal partial class TelsalinNamespace {
 
     // In this variant the base finalizer runs first, and InstanceDestroy is called only when a
     // ToTelsalin link exists.
-    mi = _TypeBuilder.BaseType.GetMethod("Finalize");
+    mi = _TypeBuilder.BaseType.GetMethod(
+           "Finalize",  BindingFlags.Public
+                       |BindingFlags.NonPublic
+                       |BindingFlags.Instance );
     if(mi != null)
     {
       IL.Emit(OpCodes.Ldarg_0);

@@ -612,14 +612,14 @@ unsafe partial class Module1
 
     /// <summary>
     /// Any exception stops the loop and returns 0, and the files already updated stay changed.
-    /// Every file is updated with debug set on.
+    /// Every file is updated with debug left off.
     /// </summary>
     internal static int _AddAPLSupport (int is64bit) {
         try { 
             global::System.IO.FileInfo[] files = GetInstalledConfigFiles(is64bit);
             int index = 0;
             while (index < files.Length) {
-                AddSupportToConfigFile(files[index].FullName, 1);
+                AddSupportToConfigFile(files[index].FullName, 0);
                 index += 1;
             }
 

@@ -39,6 +39,9 @@ public unsafe class CallbackTests
         apl.Functions["Fails"] = (arg, inst) => throw new AplError(11);
         var fails = (Func<int, int>)Obj(apl.New(T("System.Func`2[System.Int32,System.Int32]"), Function("Fails")));
         Assert.Equal(11, Assert.Throws<TelsalinErrorException>(() => fails(1)).en);
+
+        Assert.Null(Obj(apl.New(T("System.Action"), null)));
+        Assert.Contains("Delegate constructor requires", apl.Session.ToString());
     }
 
     [Fact]

@@ -62,8 +62,8 @@ public unsafe class HostingTests
             doc.LoadXml(once);
             Assert.Equal(new[] { ".apl", ".dws" }, doc.SelectNodes("/configuration/system.web/compilation/compilers/compiler[@language='telsalin']/@extension").Cast<XmlNode>().Select(n => n.Value));
             Assert.Equal(2, doc.SelectNodes("/configuration/system.codedom/compilers/compiler").Count);
-            Assert.Equal("true", doc.SelectSingleNode("/configuration/system.web/compilation/@debug").Value);
-            Assert.Equal("SYSTEM", doc.SelectSingleNode("/configuration/system.web/processModel/@userName").Value);
+            Assert.Null(doc.SelectSingleNode("/configuration/system.web/compilation/@debug"));
+            Assert.Null(doc.SelectSingleNode("/configuration/system.web/processModel"));
             Assert.Equal(1, add64(null));
             Assert.Equal(once, File.ReadAllText(Path.Combine(config, "machine.config")));
             Assert.Equal(0, ((delegate* unmanaged[Cdecl]<void*, int>)apl.Entry("AddAPLSupport"))(null)); // no 32-bit framework here

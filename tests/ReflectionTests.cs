@@ -19,7 +19,7 @@ public class Sample
     public class Inner { }
 }
 
-public interface ITwice { int Twice(int x); }
+public interface ITwice { int Twice(int x); int Twice(double x); }
 
 // Jobs 2, 3, 4 and 14 through the entry table: assemblies, types and namespaces, members,
 // exceptions and display.

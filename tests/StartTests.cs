@@ -57,6 +57,7 @@ public unsafe class StartTests
         Assert.Equal(1u, allocated(b));
         Assert.Equal(1, destroy(b));
         Assert.Equal(-1, destroy(b));
+        Assert.Equal(0u, allocated(b));
         Assert.Equal(1u, allocated(a));
     }
 

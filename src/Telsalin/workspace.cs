@@ -329,11 +329,14 @@ internal partial class TelsalinWorkspace
 	// The entire workspace file is embedded in the assembly as a byte-array attribute. Files of 2
 	// GB or more overflow the int length.
 	s = System.IO.File.Open(new string(wsid),System.IO.FileMode.Open,System.IO.FileAccess.Read);
+	try {
 	DataLen = (int)s.Length;
 	sData = new byte[DataLen];
 	s.Read(sData,0,DataLen);
 	AddWorkspaceAttribute(this._AssemblyBuilder,sData);
+	} finally {
  	s.Close();
+	}
     }
 
 }
